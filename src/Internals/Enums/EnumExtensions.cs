@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+
+namespace Basler.Pylon.Internals.Enums
+{
+    internal static class EnumExtensions
+    {
+        /// <summary>
+        /// Unnamed values fall back to the enum's "_Undefined" member name, and then to an empty
+        /// string when the enum has none.
+        /// </summary>
+        public static string ToString<T>(this T value) where T : Enum
+        {
+            return Enum.GetName(typeof(T), value) ?? GetUndefinedValue<T>() ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Parsing ignores case. The "_Undefined" member yields null, just as an unknown name does.
+        /// </summary>
+        public static T? ToEnum<T>(this string name) where T : struct, Enum
+        {
+            if (Enum.TryParse(typeof(T), name, true, out var value))
+                return name.Equals(GetUndefinedValue<T>()) ? null : (T?) value;
+
+            return null;
+        }
+
+        private static string GetUndefinedValue<T>()
+        {
+            var val = Enum.GetNames(typeof(T));
+            return val.FirstOrDefault(n => n.StartsWith("_Undefined"));
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Basler.Pylon {
+    /// <summary>
+    /// Defines the possible parameter relations. 
+    /// </summary>
+    public enum ParametrRelation {
+            /// <summary>
+            /// Indicates parameter has category input.
+            /// </summary>
+            ParameterIsCategoryOf,
+
+            /// <summary>
+            /// Indicates parameter has selector input.
+            /// </summary>
+            ParameterSelects,
+
+            /// <summary>
+            /// Indicates parameter has selected parameter(s).
+            /// </summary>
+            ParameterIsSelectedBy
+        }
+}
