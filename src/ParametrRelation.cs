@@ -2,7 +2,7 @@ namespace Basler.Pylon {
     /// <summary>
     /// Defines the possible parameter relations. 
     /// </summary>
-    public enum ParametrRelation {
+    public enum ParameterRelation {
             /// <summary>
             /// Indicates parameter has category input.
             /// </summary>

@@ -4,7 +4,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using Basler.Pylon.Internals.Enums;
-using Basler.Pylon.Internals.Exception;
+using Basler.Pylon.Internals.Exceptions;
 using Basler.Pylon.Internals.Metadata;
 using Basler.Pylon.Internals.Native.Helpers;
 

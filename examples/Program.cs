@@ -1,0 +1,6 @@
+// Example: uses the library's public API against the native stand-in.
+using Basler.Pylon;
+using Basler.Pylon.Internals;
+
+Console.WriteLine($"Mono8: {PixelType.Mono8.BitPerPixel()} bits per pixel, mono: {PixelType.Mono8.IsMono()}");
+Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples per pixel, color: {PixelType.RGB8packed.IsColorImage()}");
