@@ -18,6 +18,9 @@ namespace Basler.Pylon.Internals.Native.Helpers
         /// <summary>Options which are passed to the video writer.</summary>
         public AVICOMPRESSOPTIONS _compressionOptions;
 
+        /// <summary>Constructs AviCompressionOptions object with the defaults; without it, new AviCompressionOptions() would leave every field zero.</summary>
+        public AviCompressionOptions() : this(false) { }
+
         /// <summary>Constructs AviCompressionOptions object.</summary>
         public AviCompressionOptions(bool optionalShowDialog = false, IntPtr optionalHParentWindow = default(IntPtr))
         {
