@@ -4,3 +4,25 @@ using Basler.Pylon.Internals;
 
 Console.WriteLine($"Mono8: {PixelType.Mono8.BitPerPixel()} bits per pixel, mono: {PixelType.Mono8.IsMono()}");
 Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples per pixel, color: {PixelType.RGB8packed.IsColorImage()}");
+
+// Convert an image to BGRA8packed and save it as a BMP file.
+using (var converter = new ImageFormatConverter { OutputPixelFormat = PixelType.BGRA8packed })
+{
+    var bgra = converter.Convert(new GradientImage(64, 48));
+    var path = Path.Combine(Path.GetTempPath(), "example.bmp");
+    ImagePersistence.Save(ImageFileFormat.Bmp, path, bgra);
+    Console.WriteLine($"Saved a {bgra.Width} x {bgra.Height} {bgra.PixelTypeValue} image to {path}");
+}
+
+// A Mono8 image held in an array: the grey value grows along each row.
+class GradientImage(int width, int height) : IImage
+{
+    public bool IsValid => true;
+    public PixelType PixelTypeValue => PixelType.Mono8;
+    public int Width => width;
+    public int Height => height;
+    public int PaddingX => 0;
+    public ImageOrientation Orientation => ImageOrientation.TopDown;
+    public IntPtr PixelDataPointer => IntPtr.Zero;
+    public object PixelData { get; } = Enumerable.Range(0, width * height).Select(i => (byte)(i % width * 255 / width)).ToArray();
+}
