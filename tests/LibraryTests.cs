@@ -1,0 +1,55 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
+using System.Text;
+using Basler.Pylon.Internals;
+using Basler.Pylon.Internals.Native;
+using Xunit;
+
+namespace Basler.Pylon.Tests
+{
+    [CollectionDefinition("Library", DisableParallelization = true)]
+    public class LibraryCollection
+    {
+    }
+
+    [Collection("Library")]
+    public class LibraryTests
+    {
+        [Fact]
+        public void AutoInitReleaseInitializesAndTerminatesTheNativeLibrary()
+        {
+            var library = PylonLibrary.Instance;
+            Assert.Equal(0, library.GetRefCount());
+            using (new AutoInitRelease())
+            {
+                Assert.Equal(1, library.GetRefCount());
+            }
+            // Release reached the native terminate: a count left at 1 means the terminate failed
+            // natively, and a second terminate is refused because nothing is initialized.
+            Assert.Equal(0, library.GetRefCount());
+            Assert.Throws<InvalidOperationException>(() => Global.PylonTerminate(true));
+            Assert.False(library.Release());
+        }
+
+        [Fact]
+        public void LoadingAgainstAnotherNativeVersionThrows()
+        {
+            var dir = Directory.CreateTempSubdirectory().FullName;
+            var assemblyPath = typeof(PylonLibrary).Assembly.Location;
+            File.Copy(assemblyPath, Path.Combine(dir, Path.GetFileName(assemblyPath)));
+            var version = typeof(PylonLibrary).Assembly.GetCustomAttribute<AssemblyFileVersionAttribute>().Version;
+            var native = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "libBasler.Pylon.ExternC.so"));
+            byte[] from = Encoding.ASCII.GetBytes(version), to = Encoding.ASCII.GetBytes(version[..^1] + "9");
+            for (int i = native.AsSpan().IndexOf(from); i >= 0; i = native.AsSpan().IndexOf(from))
+                to.CopyTo(native, i);
+            File.WriteAllBytes(Path.Combine(dir, "libBasler.Pylon.ExternC.so"), native);
+
+            var context = new AssemblyLoadContext("other-version", true);
+            var assembly = context.LoadFromAssemblyPath(Path.Combine(dir, Path.GetFileName(assemblyPath)));
+            var e = Assert.Throws<TypeInitializationException>(() => RuntimeHelpers.RunModuleConstructor(assembly.ManifestModule.ModuleHandle));
+            Assert.Contains("Mismatch", e.InnerException.Message);
+            context.Unload();
+        }
+    }
+}
