@@ -4,3 +4,12 @@ using Basler.Pylon.Internals;
 
 Console.WriteLine($"Mono8: {PixelType.Mono8.BitPerPixel()} bits per pixel, mono: {PixelType.Mono8.IsMono()}");
 Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples per pixel, color: {PixelType.RGB8packed.IsColorImage()}");
+
+// Open the first camera and set a parameter.
+using (var camera = new Camera())
+{
+    camera.Open();
+    var width = camera.Parameters[new IntegerName("Width")];
+    width.SetValue(width.GetMaximum());
+    Console.WriteLine($"{camera.CameraInfo["FriendlyName"]}: Width set to {width.GetValue()}");
+}

@@ -14,7 +14,7 @@ namespace Basler.Pylon
     {
         private static readonly string[] _groups = { "Device", "TL", "StreamGrabber", "EventGrabber", "InstantCamera" };
 
-        private readonly AutoInitRelease _autoInitRelease = new AutoInitRelease();
+        private readonly AutoInitRelease _autoInitRelease;
         private readonly ObjectStateTracker _state;
         private readonly InstantCameraLockProvider _lockProvider;
         private readonly InstantCameraForPylonNET _instantCamera;
@@ -38,6 +38,7 @@ namespace Basler.Pylon
             {
                 throw new ArgumentException("The camera info does not come from camera enumeration.", nameof(cameraInfo));
             }
+            _autoInitRelease = new AutoInitRelease();
             _state = new ObjectStateTracker(this);
             _lockProvider = new InstantCameraLockProvider(ChangeLockState);
             _instantCamera = new InstantCameraForPylonNET(this, _lockProvider);
