@@ -4,3 +4,6 @@ using Basler.Pylon.Internals;
 
 Console.WriteLine($"Mono8: {PixelType.Mono8.BitPerPixel()} bits per pixel, mono: {PixelType.Mono8.IsMono()}");
 Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples per pixel, color: {PixelType.RGB8packed.IsColorImage()}");
+
+foreach (ICameraInfo camera in new TlFactory().EnumerateDevices())
+    Console.WriteLine($"Camera: {camera["FriendlyName"]} ({camera[TransportLayerInfoKey.DeviceType]})");

@@ -51,7 +51,7 @@ namespace Basler.Pylon.Internals
             // Release unmanaged resources
             if (_transportLayer != null)
             {
-                new TlFactory().ReleaseTl(_transportLayer);
+                new Native.TlFactory().ReleaseTl(_transportLayer);
                 // Clearing the reference makes a second call skip ReleaseTl.
                 _transportLayer = null;
             }
