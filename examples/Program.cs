@@ -5,6 +5,9 @@ using Basler.Pylon.Internals;
 Console.WriteLine($"Mono8: {PixelType.Mono8.BitPerPixel()} bits per pixel, mono: {PixelType.Mono8.IsMono()}");
 Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples per pixel, color: {PixelType.RGB8packed.IsColorImage()}");
 
+foreach (ICameraInfo camera in new TlFactory().EnumerateDevices())
+    Console.WriteLine($"Camera: {camera["FriendlyName"]} ({camera[TransportLayerInfoKey.DeviceType]})");
+
 // Open the first camera and set a parameter.
 using (var camera = new Camera())
 {
