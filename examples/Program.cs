@@ -5,6 +5,18 @@ using Basler.Pylon.Internals;
 Console.WriteLine($"Mono8: {PixelType.Mono8.BitPerPixel()} bits per pixel, mono: {PixelType.Mono8.IsMono()}");
 Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples per pixel, color: {PixelType.RGB8packed.IsColorImage()}");
 
+foreach (ICameraInfo camera in new TlFactory().EnumerateDevices())
+    Console.WriteLine($"Camera: {camera["FriendlyName"]} ({camera[TransportLayerInfoKey.DeviceType]})");
+
+// Open the first camera and set a parameter.
+using (var camera = new Camera())
+{
+    camera.Open();
+    var width = camera.Parameters[new IntegerName("Width")];
+    width.SetValue(width.GetMaximum());
+    Console.WriteLine($"{camera.CameraInfo["FriendlyName"]}: Width set to {width.GetValue()}");
+}
+
 // Convert an image to BGRA8packed and save it as a BMP file.
 using (var converter = new ImageFormatConverter { OutputPixelFormat = PixelType.BGRA8packed })
 {
