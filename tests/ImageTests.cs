@@ -146,6 +146,14 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
+        public void DisplaysAnImageInAWindow()
+        {
+            PylonImageWindow.DisplayImage(0, Mono(8, 4));
+            Assert.Throws<ArgumentException>(() => PylonImageWindow.DisplayImage(0, new ImageBuffer()));
+            Assert.Throws<ArgumentOutOfRangeException>(() => PylonImageWindow.DisplayImage(-1, Mono(8, 4)));
+        }
+
+        [Fact]
         public void WindowsFollowAttachDetachAndCloseRules()
         {
             using var a = new PylonImageWindow();
