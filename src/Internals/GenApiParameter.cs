@@ -54,12 +54,15 @@ namespace Basler.Pylon.Internals
 
         /// <summary>
         /// Looks the node up by name in nodeMap (null detaches) and returns it as T, or null when the
-        /// name is missing or the node has another type; _node keeps the node found.
+        /// name is missing or the node has another type; then _node is null too, so the parameter
+        /// reports itself not available.
         /// </summary>
         protected T AttachImpl<T>(INodeMap nodeMap) where T : class, IBase
         {
-            _node = nodeMap?.GetNode(Name);
-            return CastNode<T>(_node);
+            INode node = nodeMap?.GetNode(Name);
+            T typed = CastNode<T>(node);
+            _node = typed == null ? null : node;
+            return typed;
         }
 
         public virtual bool Attach(INodeMap nodeMap)
