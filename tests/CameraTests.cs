@@ -45,6 +45,21 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
+        public void DeviceResetRaisesConnectionLost()
+        {
+            using (var camera = new Camera())
+            {
+                camera.Open();
+                var lost = 0;
+                camera.ConnectionLost += (sender, e) => lost += sender == camera ? 1 : 100;
+                camera.Parameters[new CommandName("DeviceReset")].Execute();
+                Assert.Equal(1, lost);
+            }
+            // Enumerating finds the reset camera again.
+            new Internals.Native.TlFactory().EnumerateDevices(new List<Internals.Native.DeviceInfo>());
+        }
+
+        [Fact]
         public void DisposedCameraRefusesUse()
         {
             var camera = new Camera();
