@@ -6,14 +6,11 @@ using Basler.Pylon.Internals;
 using Basler.Pylon.Internals.Native;
 using Xunit;
 
+// The simulated cameras are shared by the whole process, so tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Basler.Pylon.Tests
 {
-    [CollectionDefinition("Library", DisableParallelization = true)]
-    public class LibraryCollection
-    {
-    }
-
-    [Collection("Library")]
     public class LibraryTests
     {
         [Fact]
