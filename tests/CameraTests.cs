@@ -2,13 +2,6 @@ using Xunit;
 
 namespace Basler.Pylon.Tests
 {
-    // Tests that use the simulated cameras run one at a time: they share the cameras' settings.
-    [CollectionDefinition("Camera", DisableParallelization = true)]
-    public class CameraCollection
-    {
-    }
-
-    [Collection("Camera")]
     public class CameraTests
     {
         private sealed class ForeignInfo : ICameraInfo

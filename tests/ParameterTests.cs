@@ -2,7 +2,6 @@ using Xunit;
 
 namespace Basler.Pylon.Tests
 {
-    [Collection("Camera")]
     public class ParameterTests : IDisposable
     {
         private readonly Camera _camera = new Camera();
