@@ -68,11 +68,7 @@ namespace Basler.Pylon
     {
         Undefined = -1,
         Image = 0,
-        RawData = 1,
-        File = 2,
-        ChunkData = 3,
-        DataContainer = 4,
-        DeviceSpecific = 5
+        DeviceSpecific = 0x8000
     }
 
     /// <summary>
@@ -110,11 +106,27 @@ namespace Basler.Pylon
     public struct CompressionInfo
     {
         public bool HasCompressedImage;
-        public Endianness Endianness;
+        public CompressionStatus CompressionStatus;
+        public bool Lossy;
         public PixelType PixelType;
-        public int Width;
-        public int Height;
+        public uint Width;
+        public uint Height;
+        public uint OffsetX;
+        public uint OffsetY;
+        public ulong PaddingX;
+        public uint PaddingY;
         public ulong DecompressedImageSize;
+        public ulong DecompressedPayloadSize;
+    }
+
+    /// <summary>
+    /// Whether a compressed image could be decompressed.
+    /// </summary>
+    public enum CompressionStatus
+    {
+        Ok = 0,
+        BufferOverflow = 1,
+        Error = 2
     }
 }
 

@@ -30,6 +30,7 @@ struct Table {
         c->info.items = items;
         c->deviceMap = makeDeviceNodeMap(c);
         c->deviceMap->open = false;
+        c->files["UserData"] = {};  // the camera's file store starts with one empty file
         listed.push_back(c);
         return c;
     }
