@@ -3,7 +3,6 @@ using Xunit;
 
 namespace Basler.Pylon.Tests
 {
-    [Collection("Camera")]
     public class GigETests
     {
         private static ICameraInfo Find(GigETransportLayer tl, string serial)
