@@ -15,4 +15,10 @@ using (var camera = new Camera())
     var width = camera.Parameters[new IntegerName("Width")];
     width.SetValue(width.GetMaximum());
     Console.WriteLine($"{camera.CameraInfo["FriendlyName"]}: Width set to {width.GetValue()}");
+
+    // Write a file on the camera and read it back.
+    using (var file = new FileAdapterStream(camera, "UserData", FileAccess.Write))
+        file.Write("Hello camera"u8);
+    using (var reader = new StreamReader(new FileAdapterStream(camera, "UserData", FileAccess.Read)))
+        Console.WriteLine($"Camera file UserData: {reader.ReadToEnd()}");
 }
