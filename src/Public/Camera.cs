@@ -78,6 +78,18 @@ namespace Basler.Pylon
 
         public bool IsOpen => _state.ObjectState == State.Open;
 
+        /// <summary>
+        /// The device node map, for opening files on the camera.
+        /// </summary>
+        internal INodeMap DeviceNodeMap
+        {
+            get
+            {
+                RaiseExceptionIfDisposed();
+                return _instantCamera.GetNodeMap();
+            }
+        }
+
         public void Open()
         {
             lock (_state)
