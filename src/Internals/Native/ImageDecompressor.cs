@@ -172,7 +172,7 @@ namespace Basler.Pylon.Internals.Native
         public static void GetCompressionDescriptor(IntPtr compressionDescriptor, ref ulong sizeCompressionDescriptor, INodeMap nodeMap)
             {
                 IntPtr exception;
-                CImageDecompressor_GetCompressionDescriptor(compressionDescriptor, ref sizeCompressionDescriptor, nodeMap, out exception);
+                CImageDecompressor_GetCompressionDescriptor(compressionDescriptor, ref sizeCompressionDescriptor, (nodeMap as INodeMap.Wrapper).NativeObject, out exception);
                 PInvoker.HandleExceptions(exception);
             }
 
@@ -364,7 +364,7 @@ namespace Basler.Pylon.Internals.Native
         private static extern void CImageDecompressor_GetCompressionDescriptor(nint self, nint compressionDescriptor, ref ulong sizeCompressionDescriptor, out nint exception);
 
         [DllImport("Basler.Pylon.ExternC", EntryPoint = "CImageDecompressor_GetCompressionDescriptor_2", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void CImageDecompressor_GetCompressionDescriptor(nint compressionDescriptor, ref ulong sizeCompressionDescriptor, INodeMap nodeMap, out nint exception);
+        private static extern void CImageDecompressor_GetCompressionDescriptor(nint compressionDescriptor, ref ulong sizeCompressionDescriptor, nint nodeMap, out nint exception);
 
         [DllImport("Basler.Pylon.ExternC", EntryPoint = "CImageDecompressor_GetCompressionInfo_1", CallingConvention = CallingConvention.Cdecl)]
         private static extern bool CImageDecompressor_GetCompressionInfo(ref CompressionInfo compressionInfo, nint grabBuffer, ulong payloadSize, Endianness endianness, out nint exception);
