@@ -61,6 +61,9 @@ namespace Basler.Pylon.Internals
 
                 // Unregister our stream grabber.
                 SetStreamGrabber(null);
+                // Registered with Cleanup.None, so native code never destroys them: free their proxies here.
+                _configurationEventHandler.Dispose();
+                _imageEventHandler.Dispose();
                 _configurationEventHandler = null;
                 _imageEventHandler = null;
                 _streamGrabberImpl = null;

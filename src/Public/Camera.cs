@@ -18,7 +18,7 @@ namespace Basler.Pylon
         private readonly ObjectStateTracker _state;
         private readonly InstantCameraLockProvider _lockProvider;
         private readonly InstantCameraForPylonNET _instantCamera;
-        private readonly StreamGrabberImpl _streamGrabber = new StreamGrabberImpl();
+        private readonly StreamGrabberImpl _streamGrabber;
         private readonly GenApiParameterCollection _parameters;
 
         /// <summary>
@@ -42,6 +42,7 @@ namespace Basler.Pylon
             _state = new ObjectStateTracker(this);
             _lockProvider = new InstantCameraLockProvider(ChangeLockState);
             _instantCamera = new InstantCameraForPylonNET(this, _lockProvider);
+            _streamGrabber = new StreamGrabberImpl(_instantCamera, _state);
             try
             {
                 IPylonDevice device;
@@ -76,6 +77,8 @@ namespace Basler.Pylon
 
         public IParameterCollection Parameters => _parameters;
 
+        public IStreamGrabber StreamGrabber => _streamGrabber;
+
         public bool IsOpen => _state.ObjectState == State.Open;
 
         public void Open()
@@ -97,6 +100,8 @@ namespace Basler.Pylon
 
         public void Close()
         {
+            // Outside the lock: a grab loop thread may need it to finish.
+            _streamGrabber.Stop();
             lock (_state)
             {
                 RaiseExceptionIfDisposed();
@@ -106,6 +111,36 @@ namespace Basler.Pylon
                 _state.ObjectState = State.Closed;
                 _instantCamera.Close();
             }
+        }
+
+        /// <summary>
+        /// Grabs one image with an open camera that is not grabbing; null when none came within
+        /// timeoutMs and timeoutHandling is Return.
+        /// </summary>
+        public IGrabResult GrabOne(int timeoutMs, TimeoutHandling timeoutHandling = TimeoutHandling.ThrowException)
+        {
+            return _streamGrabber.GrabOne(timeoutMs, timeoutHandling);
+        }
+
+        /// <summary>
+        /// Executes TriggerSoftware: with TriggerMode On it makes the grabbing camera take one image.
+        /// </summary>
+        public void ExecuteSoftwareTrigger()
+        {
+            _instantCamera.ExecuteSoftwareTrigger();
+        }
+
+        /// <summary>
+        /// True when the grabbing camera can take a frame trigger within timeoutMs.
+        /// </summary>
+        public bool WaitForFrameTriggerReady(int timeoutMs, TimeoutHandling timeoutHandling = TimeoutHandling.ThrowException)
+        {
+            return _instantCamera.WaitForFrameTriggerReady((uint)timeoutMs, timeoutHandling);
+        }
+
+        public bool CanWaitForFrameTriggerReady()
+        {
+            return _instantCamera.CanWaitForFrameTriggerReady();
         }
 
         /// <summary>
@@ -120,6 +155,7 @@ namespace Basler.Pylon
 
         public void Dispose()
         {
+            _streamGrabber.Stop();
             lock (_state)
             {
                 if (_state.ObjectState == State.Disposed)

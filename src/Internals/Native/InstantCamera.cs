@@ -456,6 +456,7 @@ namespace Basler.Pylon.Internals.Native
       {
         // A null factory sends null delegates and a zero pointer.
         CInstantCamera_SetBufferFactory(NativeObject, null, System.IntPtr.Zero, cleanupProcedure, out System.IntPtr NULL_exception);
+        Helpers.PInvoker.HandleExceptions(NULL_exception);
       }
     }
     public bool IsGigE()

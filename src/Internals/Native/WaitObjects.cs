@@ -130,7 +130,7 @@ internal class WaitObjects : NativeObjectWrapper
 
     private protected IntPtr CastToParent()
     {
-        return IntPtr.Zero;
+        return NativeObject;
     }
 
     #endregion

@@ -1,0 +1,78 @@
+namespace Basler.Pylon
+{
+    /// <summary>
+    /// Grabs images from an open camera. Results are taken with <see cref="RetrieveResult"/> or,
+    /// with <see cref="GrabLoop.ProvidedByInstantCamera"/>, come through <see cref="ImageGrabbed"/>.
+    /// </summary>
+    public interface IStreamGrabber
+    {
+        /// <summary>
+        /// Raised by Start before and after grabbing starts.
+        /// </summary>
+        event EventHandler<EventArgs> GrabStarting;
+        event EventHandler<EventArgs> GrabStarted;
+
+        /// <summary>
+        /// Raised when grabbing stops: by Stop, by closing the camera, or after the last of maxImages.
+        /// </summary>
+        event EventHandler<EventArgs> GrabStopping;
+        event EventHandler<EventArgs> GrabStopped;
+
+        /// <summary>
+        /// Raised for every image retrieved. The result is disposed when the handlers return.
+        /// </summary>
+        event EventHandler<ImageGrabbedEventArgs> ImageGrabbed;
+
+        /// <summary>
+        /// Raised when an image could not be grabbed; its result reports the error as well.
+        /// </summary>
+        event EventHandler<GrabErrorEventArgs> GrabError;
+
+        bool IsGrabbing { get; }
+
+        /// <summary>
+        /// Signaled while a result is waiting to be retrieved.
+        /// </summary>
+        IWaitObject ImageWaitObject { get; }
+
+        /// <summary>
+        /// Supplies the buffers grabbed into; null uses the runtime's own. Cannot change while grabbing.
+        /// </summary>
+        IBufferFactory BufferFactory { get; set; }
+
+        void Start(GrabStrategy strategy = GrabStrategy.OneByOne, GrabLoop grabLoop = GrabLoop.ProvidedByUser);
+
+        /// <summary>
+        /// Grabbing stops by itself after maxImages results were retrieved.
+        /// </summary>
+        void Start(long maxImages, GrabStrategy strategy = GrabStrategy.OneByOne, GrabLoop grabLoop = GrabLoop.ProvidedByUser);
+
+        void Stop();
+
+        /// <summary>
+        /// The next result, or null when none came within timeoutMs (-1: wait forever) and
+        /// timeoutHandling is Return, or when grabbing stopped while waiting.
+        /// </summary>
+        IGrabResult RetrieveResult(int timeoutMs, TimeoutHandling timeoutHandling);
+    }
+
+    public class ImageGrabbedEventArgs : EventArgs
+    {
+        public ImageGrabbedEventArgs(IGrabResult grabResult)
+        {
+            GrabResult = grabResult;
+        }
+
+        public IGrabResult GrabResult { get; }
+    }
+
+    public class GrabErrorEventArgs : EventArgs
+    {
+        public GrabErrorEventArgs(string errorMessage)
+        {
+            ErrorMessage = errorMessage;
+        }
+
+        public string ErrorMessage { get; }
+    }
+}
