@@ -8,11 +8,19 @@ Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples
 foreach (ICameraInfo camera in new TlFactory().EnumerateDevices())
     Console.WriteLine($"Camera: {camera["FriendlyName"]} ({camera[TransportLayerInfoKey.DeviceType]})");
 
-// Open the first camera and set a parameter.
+// Open the first camera, set a parameter and grab.
 using (var camera = new Camera())
 {
     camera.Open();
     var width = camera.Parameters[new IntegerName("Width")];
     width.SetValue(width.GetMaximum());
     Console.WriteLine($"{camera.CameraInfo["FriendlyName"]}: Width set to {width.GetValue()}");
+
+    // Grab a few images; grabbing stops by itself after the third.
+    camera.StreamGrabber.Start(3);
+    while (camera.StreamGrabber.IsGrabbing)
+    {
+        using IGrabResult result = camera.StreamGrabber.RetrieveResult(1000, TimeoutHandling.ThrowException);
+        Console.WriteLine($"Image {result.GetImageNumber()}: {result.Width} x {result.Height} {result.PixelTypeValue}, first pixel {((byte[])result.PixelData)[0]}");
+    }
 }

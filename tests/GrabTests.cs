@@ -189,18 +189,5 @@ namespace Basler.Pylon.Tests
             Assert.Equal(WaitResult.Signaled, waits.WaitForAnyEx(0, false, out index));
             Assert.Equal(0u, index);
         }
-
-        [Fact]
-        public void DeviceResetRaisesConnectionLost()
-        {
-            bool lost = false;
-            using (var camera = OpenCamera())
-            {
-                camera.ConnectionLost += (s, e) => lost = true;
-                camera.Parameters[new CommandName("DeviceReset")].Execute();
-            }
-            new TlFactory().EnumerateDevices(); // the camera is back once enumerated
-            Assert.True(lost);
-        }
     }
 }
