@@ -410,8 +410,8 @@ struct InstantCam : Object {
     }
     void joinLoop() {
         if (!loop.joinable()) return;
-        if (loop.get_id() == std::this_thread::get_id()) loop.detach(); // stopped from its own callbacks
-        else loop.join();
+        if (loop.get_id() == std::this_thread::get_id()) return; // stopped from its own callbacks: joined later
+        loop.join();
     }
     void stopGrabbing() {
         std::deque<std::shared_ptr<GrabData>> dropped;
@@ -529,6 +529,8 @@ InstantCam::~InstantCam() {
         releaseDevice();
     } catch (const std::exception&) {
     }
+    if (loop.joinable() && loop.get_id() == std::this_thread::get_id()) loop.detach();
+    joinLoop();
     std::vector<Reg<ConfigurationDelegates>> c;
     std::vector<Reg<ImageDelegates>> i;
     {
