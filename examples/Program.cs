@@ -23,4 +23,12 @@ using (var camera = new Camera())
         using IGrabResult result = camera.StreamGrabber.RetrieveResult(1000, TimeoutHandling.ThrowException);
         Console.WriteLine($"Image {result.GetImageNumber()}: {result.Width} x {result.Height} {result.PixelTypeValue}, first pixel {((byte[])result.PixelData)[0]}");
     }
+
+    // Grab one compressed image and decompress it.
+    camera.Parameters[new EnumName("ImageCompressionMode")].SetValue("On");
+    using IGrabResult compressed = camera.GrabOne(1000);
+    using var decompressor = new ImageDecompressor(ImageDecompressor.GetCompressionDescriptor(camera));
+    var image = new byte[ImageDecompressor.GetImageSizeForDecompression(camera)];
+    decompressor.DecompressImage(image, compressed);
+    Console.WriteLine($"Compressed image of {compressed.GetPayloadSize()} bytes decompressed to {image.Length} bytes");
 }

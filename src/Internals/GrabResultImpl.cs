@@ -77,9 +77,9 @@ namespace Basler.Pylon.Internals
         public object GetBufferContext() => (_grabResult.GetBufferContext() as NativeBufferContext)?.BufferUserData;
 
         /// <summary>
-        /// Data containers come with their own job (issue 9).
+        /// The result's components; the container keeps the result's data alive until it is disposed.
         /// </summary>
-        public IDataContainer GetDataContainer() => throw new NotSupportedException("Data containers are not supported yet.");
+        public IDataContainer GetDataContainer() => new DataContainer(_grabResult.GetDataContainer(), _grabResult);
 
         public void Dispose()
         {
