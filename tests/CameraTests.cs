@@ -2,13 +2,6 @@ using Xunit;
 
 namespace Basler.Pylon.Tests
 {
-    // Tests that use the simulated cameras run one at a time: they share the cameras' settings.
-    [CollectionDefinition("Camera", DisableParallelization = true)]
-    public class CameraCollection
-    {
-    }
-
-    [Collection("Camera")]
     public class CameraTests
     {
         private sealed class ForeignInfo : ICameraInfo
@@ -42,6 +35,21 @@ namespace Basler.Pylon.Tests
             again.Open();
             Assert.Equal(first.CameraInfo["SerialNumber"], again.Parameters[new StringName("DeviceSerialNumber")].GetValue());
             Assert.Throws<ArgumentException>(() => new Camera(new ForeignInfo()));
+        }
+
+        [Fact]
+        public void DeviceResetRaisesConnectionLost()
+        {
+            using (var camera = new Camera())
+            {
+                camera.Open();
+                var lost = 0;
+                camera.ConnectionLost += (sender, e) => lost += sender == camera ? 1 : 100;
+                camera.Parameters[new CommandName("DeviceReset")].Execute();
+                Assert.Equal(1, lost);
+            }
+            // Enumerating finds the reset camera again.
+            new Internals.Native.TlFactory().EnumerateDevices(new List<Internals.Native.DeviceInfo>());
         }
 
         [Fact]
