@@ -5,22 +5,12 @@ namespace Basler.Pylon.Tests
 {
     public class DataTests
     {
-        private const int W = 64, H = 48;
-
-        private static Camera OpenCamera(string pixelFormat)
-        {
-            var camera = new Camera();
-            camera.Open();
-            camera.Parameters[new IntegerName("Width")].SetValue(W);
-            camera.Parameters[new IntegerName("Height")].SetValue(H);
-            camera.Parameters[new EnumName("PixelFormat")].SetValue(pixelFormat);
-            return camera;
-        }
+        private const int W = GrabTests.W, H = GrabTests.H;
 
         [Fact]
         public void AGrabResultsContainerHoldsItsImageBeyondTheResult()
         {
-            using var camera = OpenCamera("Mono8");
+            using var camera = GrabTests.OpenCamera("Mono8");
             var result = camera.GrabOne(1000);
             long n = result.GetImageNumber();
             using var container = result.GetDataContainer();
@@ -39,7 +29,7 @@ namespace Basler.Pylon.Tests
         {
             string file = Path.GetTempFileName();
             byte[] saved;
-            using (var camera = OpenCamera("RGB8packed"))
+            using (var camera = GrabTests.OpenCamera("RGB8packed"))
             using (var result = camera.GrabOne(1000))
             using (var container = result.GetDataContainer())
             using (var image = container[0])
@@ -61,7 +51,7 @@ namespace Basler.Pylon.Tests
         [Fact]
         public void ACompressedImageDecompressesToTheUncompressedOne()
         {
-            using var camera = OpenCamera("Mono8");
+            using var camera = GrabTests.OpenCamera("Mono8");
             using var plain = camera.GrabOne(1000);
             // The simulated camera keeps its settings: compression is switched off again at once.
             var mode = camera.Parameters[new EnumName("ImageCompressionMode")];

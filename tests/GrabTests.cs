@@ -6,7 +6,7 @@ namespace Basler.Pylon.Tests
     [Collection("Camera")]
     public class GrabTests
     {
-        private const int W = 64, H = 48;
+        internal const int W = 64, H = 48;
 
         // Buffers from pinned arrays; userData is the allocation's number.
         private sealed class CountingFactory : IBufferFactory
@@ -34,7 +34,7 @@ namespace Basler.Pylon.Tests
         }
 
         // An open camera taking W x H images, free running unless triggerMode is On.
-        private static Camera OpenCamera(string pixelFormat = "Mono8", string triggerMode = "Off", ICameraInfo info = null)
+        internal static Camera OpenCamera(string pixelFormat = "Mono8", string triggerMode = "Off", ICameraInfo info = null)
         {
             var camera = new Camera(info);
             camera.Open();
