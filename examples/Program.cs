@@ -8,13 +8,35 @@ Console.WriteLine($"RGB8packed: {PixelType.RGB8packed.SamplesPerPixel()} samples
 foreach (ICameraInfo camera in new TlFactory().EnumerateDevices())
     Console.WriteLine($"Camera: {camera["FriendlyName"]} ({camera[TransportLayerInfoKey.DeviceType]})");
 
-// Open the first camera and set a parameter.
+// Open the first camera, set a parameter and grab.
 using (var camera = new Camera())
 {
     camera.Open();
     var width = camera.Parameters[new IntegerName("Width")];
     width.SetValue(width.GetMaximum());
     Console.WriteLine($"{camera.CameraInfo["FriendlyName"]}: Width set to {width.GetValue()}");
+
+    // Grab a few images; grabbing stops by itself after the third.
+    camera.StreamGrabber.Start(3);
+    while (camera.StreamGrabber.IsGrabbing)
+    {
+        using IGrabResult result = camera.StreamGrabber.RetrieveResult(1000, TimeoutHandling.ThrowException);
+        Console.WriteLine($"Image {result.GetImageNumber()}: {result.Width} x {result.Height} {result.PixelTypeValue}, first pixel {((byte[])result.PixelData)[0]}");
+    }
+
+    // Grab one compressed image and decompress it.
+    camera.Parameters[new EnumName("ImageCompressionMode")].SetValue("On");
+    using IGrabResult compressed = camera.GrabOne(1000);
+    using var decompressor = new ImageDecompressor(ImageDecompressor.GetCompressionDescriptor(camera));
+    var image = new byte[ImageDecompressor.GetImageSizeForDecompression(camera)];
+    decompressor.DecompressImage(image, compressed);
+    Console.WriteLine($"Compressed image of {compressed.GetPayloadSize()} bytes decompressed to {image.Length} bytes");
+
+    // Write a file on the camera and read it back.
+    using (var file = new FileAdapterStream(camera, "UserData", FileAccess.Write))
+        file.Write("Hello camera"u8);
+    using (var reader = new StreamReader(new FileAdapterStream(camera, "UserData", FileAccess.Read)))
+        Console.WriteLine($"Camera file UserData: {reader.ReadToEnd()}");
 }
 
 // Convert an image to BGRA8packed and save it as a BMP file.
