@@ -24,6 +24,16 @@ using (var camera = new Camera())
         Console.WriteLine($"Image {result.GetImageNumber()}: {result.Width} x {result.Height} {result.PixelTypeValue}, first pixel {((byte[])result.PixelData)[0]}");
     }
 
+    // Convert one grabbed image to BGRA8packed and save it as a BMP file.
+    using (IGrabResult grabbed = camera.GrabOne(1000))
+    using (var converter = new ImageFormatConverter { OutputPixelFormat = PixelType.BGRA8packed })
+    {
+        var bgra = converter.Convert(grabbed);
+        var path = Path.Combine(Path.GetTempPath(), "example.bmp");
+        ImagePersistence.Save(ImageFileFormat.Bmp, path, bgra);
+        Console.WriteLine($"Saved a {bgra.Width} x {bgra.Height} {bgra.PixelTypeValue} image to {path}");
+    }
+
     // Grab one compressed image and decompress it.
     camera.Parameters[new EnumName("ImageCompressionMode")].SetValue("On");
     using IGrabResult compressed = camera.GrabOne(1000);
@@ -37,26 +47,4 @@ using (var camera = new Camera())
         file.Write("Hello camera"u8);
     using (var reader = new StreamReader(new FileAdapterStream(camera, "UserData", FileAccess.Read)))
         Console.WriteLine($"Camera file UserData: {reader.ReadToEnd()}");
-}
-
-// Convert an image to BGRA8packed and save it as a BMP file.
-using (var converter = new ImageFormatConverter { OutputPixelFormat = PixelType.BGRA8packed })
-{
-    var bgra = converter.Convert(new GradientImage(64, 48));
-    var path = Path.Combine(Path.GetTempPath(), "example.bmp");
-    ImagePersistence.Save(ImageFileFormat.Bmp, path, bgra);
-    Console.WriteLine($"Saved a {bgra.Width} x {bgra.Height} {bgra.PixelTypeValue} image to {path}");
-}
-
-// A Mono8 image held in an array: the grey value grows along each row.
-class GradientImage(int width, int height) : IImage
-{
-    public bool IsValid => true;
-    public PixelType PixelTypeValue => PixelType.Mono8;
-    public int Width => width;
-    public int Height => height;
-    public int PaddingX => 0;
-    public ImageOrientation Orientation => ImageOrientation.TopDown;
-    public IntPtr PixelDataPointer => IntPtr.Zero;
-    public object PixelData { get; } = Enumerable.Range(0, width * height).Select(i => (byte)(i % width * 255 / width)).ToArray();
 }

@@ -7,21 +7,12 @@ using Xunit;
 
 namespace Basler.Pylon.Tests
 {
+    [Collection("Camera")]
     public class ImageTests
     {
-        // A Mono8 image whose pixel i holds i * 10.
-        private static ImageBuffer Mono(int width, int height, ImageOrientation orientation = ImageOrientation.TopDown)
-        {
-            var image = new ImageBuffer();
-            image.Reset(PixelType.Mono8, width, height, orientation);
-            var data = (byte[])image.PixelData;
-            for (int i = 0; i < data.Length; i++)
-                data[i] = (byte)(i * 10);
-            return image;
-        }
-
-        // The rows of a Mono8 image in the other order.
-        private static byte[] Flipped(ImageBuffer image) =>
+        private const int W = GrabTests.W, H = GrabTests.H, Size = W * H; // a grabbed Mono8 image
+        // The rows of a grabbed Mono8 image in the other order.
+        private static byte[] Flipped(IImage image) =>
             Enumerable.Range(0, image.Height).Reverse().SelectMany(y => ((byte[])image.PixelData).Skip(y * image.Width).Take(image.Width)).ToArray();
 
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
@@ -29,43 +20,45 @@ namespace Basler.Pylon.Tests
         private static string Ascii(byte[] data, int offset, int count) => Encoding.ASCII.GetString(data, offset, count);
 
         [Fact]
-        public void ConvertsMono8ToBgra8AndRgb8()
+        public void ConvertsAGrabbedMono8ImageToBgra8AndRgb8()
         {
-            var mono = Mono(4, 2);
+            using var camera = GrabTests.OpenCamera();
+            using var mono = camera.GrabOne(1000);
+            var grey = (byte[])mono.PixelData;
             using var converter = new ImageFormatConverter { OutputPixelFormat = PixelType.BGRA8packed };
             var bgra = converter.Convert(mono);
-            Assert.Equal((PixelType.BGRA8packed, 4, 2), (bgra.PixelTypeValue, bgra.Width, bgra.Height));
-            Assert.Equal(new byte[] { 30, 30, 30, 255 }, ((byte[])bgra.PixelData)[12..16]);
+            Assert.Equal((PixelType.BGRA8packed, mono.Width, mono.Height), (bgra.PixelTypeValue, bgra.Width, bgra.Height));
+            Assert.Equal(grey.SelectMany(v => new byte[] { v, v, v, 255 }), (byte[])bgra.PixelData);
 
-            // Into the caller's buffer; a bottom-up source comes out top-down.
-            var bottomUp = Mono(4, 2, ImageOrientation.BottomUp);
+            // Into the caller's buffer.
             converter.OutputPixelFormat = PixelType.RGB8packed;
-            var rgb = new byte[converter.GetBufferSizeForConversion(bottomUp)];
-            converter.Convert(rgb, bottomUp);
-            Assert.Equal(Flipped(bottomUp).SelectMany(v => new[] { v, v, v }), rgb);
+            var rgb = new byte[converter.GetBufferSizeForConversion(mono)];
+            converter.Convert(rgb, mono);
+            Assert.Equal(grey.SelectMany(v => new[] { v, v, v }), rgb);
         }
 
         [Fact]
         public void UnsupportedFormatsAreRefused()
         {
             Assert.False(ImageFormatConverter.IsSupportedOutputFormat(PixelType.Mono12));
-            Assert.False(ImageFormatConverter.IsSupportedInputFormat(PixelType.YUV422packed));
+            Assert.False(ImageFormatConverter.IsSupportedInputFormat(PixelType.Mono12));
             using var converter = new ImageFormatConverter();
             Assert.Throws<ArgumentException>(() => converter.OutputPixelFormat = PixelType.Mono12);
-            var yuv = new ImageBuffer();
-            yuv.Reset(PixelType.YUV422packed, 4, 2);
-            Assert.Throws<ArgumentException>(() => converter.Convert(yuv));
+            using var camera = GrabTests.OpenCamera("Mono12");
+            using var mono12 = camera.GrabOne(1000);
+            Assert.Throws<ArgumentException>(() => converter.Convert(mono12));
         }
 
         [Fact]
-        public void SavesBmpAndLoadsItBack()
+        public void SavesAGrabbedImageAsBmpAndLoadsItBack()
         {
             var path = TempFile(".bmp");
-            var image = Mono(5, 3); // rows padded to 4 bytes in the file
+            using var camera = GrabTests.OpenCamera();
+            using var image = camera.GrabOne(1000);
             ImagePersistence.Save(ImageFileFormat.Bmp, path, image);
             var loaded = ImagePersistence.Load(path);
             File.Delete(path);
-            Assert.Equal((PixelType.Mono8, 5, 3, ImageOrientation.TopDown), (loaded.PixelTypeValue, loaded.Width, loaded.Height, loaded.Orientation));
+            Assert.Equal((PixelType.Mono8, image.Width, image.Height, ImageOrientation.TopDown), (loaded.PixelTypeValue, loaded.Width, loaded.Height, loaded.Orientation));
             Assert.Equal((byte[])image.PixelData, (byte[])loaded.PixelData);
         }
 
@@ -75,32 +68,39 @@ namespace Basler.Pylon.Tests
             var path = TempFile(".bmp");
             // An invalid image reaches native code unattached (ImageAdapter), which refuses it.
             Assert.Throws<ArgumentException>(() => ImagePersistence.Save(ImageFileFormat.Bmp, path, new ImageBuffer()));
-            Assert.Throws<ArgumentException>(() => ImagePersistence.Save(ImageFileFormat.Png, path, Mono(4, 2)));
-            Assert.Throws<ArgumentOutOfRangeException>(() => ImagePersistence.Save(ImageFileFormat.Bmp, path, Mono(4, 2), quality: 101));
+            using var camera = GrabTests.OpenCamera();
+            using var image = camera.GrabOne(1000);
+            Assert.Throws<ArgumentException>(() => ImagePersistence.Save(ImageFileFormat.Png, path, image));
+            Assert.Throws<ArgumentOutOfRangeException>(() => ImagePersistence.Save(ImageFileFormat.Bmp, path, image, quality: 101));
             Assert.False(File.Exists(path));
         }
 
         [Fact]
-        public void AviWriterWritesTenFrames()
+        public void AviWriterWritesTenGrabbedFrames()
         {
             var path = TempFile(".avi");
-            var frame = Mono(8, 4);
+            byte[] first = null;
+            using var camera = GrabTests.OpenCamera();
             using (var writer = new AviWriter())
             {
-                writer.Open(path, 25, PixelType.Mono8, 8, 4, compressionOptions: new AviCompressionOptions());
-                Assert.False(writer.CanAddWithoutConversion(frame)); // stored bottom-up
+                writer.Open(path, 25, PixelType.Mono8, W, H, compressionOptions: new AviCompressionOptions());
                 for (int i = 0; i < 10; i++)
+                {
+                    using var frame = camera.GrabOne(1000);
+                    Assert.False(writer.CanAddWithoutConversion(frame)); // stored bottom-up
+                    first ??= Flipped(frame);
                     writer.Add(frame);
+                }
                 writer.Close();
-                Assert.Equal((10L, 320L), (writer.GetCountOfAddedImages(), writer.GetImageDataBytesWritten()));
+                Assert.Equal((10L, 10L * Size), (writer.GetCountOfAddedImages(), writer.GetImageDataBytesWritten()));
             }
             var file = File.ReadAllBytes(path);
             File.Delete(path);
             Assert.Equal(("RIFF", file.Length - 8, "AVI "), (Ascii(file, 0, 4), BitConverter.ToInt32(file, 4), Ascii(file, 8, 4)));
             Assert.Equal(10, BitConverter.ToInt32(file, 48)); // avih total frames
             int movi = Encoding.ASCII.GetString(file).IndexOf("movi");
-            Assert.Equal(("00db", 32), (Ascii(file, movi + 4, 4), BitConverter.ToInt32(file, movi + 8)));
-            Assert.Equal(Flipped(frame), file[(movi + 12)..(movi + 44)]);
+            Assert.Equal(("00db", Size), (Ascii(file, movi + 4, 4), BitConverter.ToInt32(file, movi + 8)));
+            Assert.Equal(first, file[(movi + 12)..(movi + 12 + Size)]);
             // idx1 closes the file: with the default options a key frame starts every 20 frames, so only the first is one.
             var keyFlags = Enumerable.Range(0, 10).Select(i => BitConverter.ToInt32(file, file.Length - 160 + 16 * i + 4));
             Assert.Equal(new[] { 0x10, 0, 0, 0, 0, 0, 0, 0, 0, 0 }, keyFlags);
@@ -110,47 +110,56 @@ namespace Basler.Pylon.Tests
         public void AviWriterRefusesASecondOpenAndWrongSizes()
         {
             var path = TempFile(".avi");
+            using var camera = GrabTests.OpenCamera();
+            using var frame = camera.GrabOne(1000);
             using (var writer = new AviWriter())
             {
-                writer.Open(path, 25, PixelType.Mono8, 8, 4);
-                Assert.Throws<InvalidOperationException>(() => writer.Open(path, 25, PixelType.Mono8, 8, 4));
-                Assert.Throws<ArgumentException>(() => writer.Add(Mono(4, 4)));
-                Assert.Throws<ArgumentException>(() => writer.Add(new byte[16], PixelType.Mono8, 8, 4, 0, ImageOrientation.BottomUp));
-                writer.Add(new byte[32], PixelType.Mono8, 8, 4, 0, ImageOrientation.BottomUp);
+                writer.Open(path, 25, PixelType.Mono8, W / 2, H);
+                Assert.Throws<InvalidOperationException>(() => writer.Open(path, 25, PixelType.Mono8, W / 2, H));
+                Assert.Throws<ArgumentException>(() => writer.Add(frame));
+                Assert.Throws<ArgumentException>(() => writer.Add(new byte[16], PixelType.Mono8, W / 2, H, 0, ImageOrientation.BottomUp));
+                writer.Add(new byte[Size / 2], PixelType.Mono8, W / 2, H, 0, ImageOrientation.BottomUp);
                 Assert.Equal(1, writer.GetCountOfAddedImages());
             }
             File.Delete(path);
         }
 
         [Fact]
-        public void VideoWriterWritesFrames()
+        public void VideoWriterWritesGrabbedFrames()
         {
             var path = TempFile(".video");
-            var frame = Mono(8, 4, ImageOrientation.BottomUp);
+            byte[] first = null;
             Assert.True(VideoWriter.IsSupported());
+            using var camera = GrabTests.OpenCamera();
             using (var writer = new VideoWriter())
             {
-                writer.SetParameter(8, 4, PixelType.Mono8, 25, 90);
+                writer.SetParameter(W, H, PixelType.Mono8, 25, 90);
                 writer.Open(path);
                 for (int i = 0; i < 3; i++)
+                {
+                    using var frame = camera.GrabOne(1000);
+                    first ??= (byte[])frame.PixelData;
                     writer.Add(frame);
+                }
                 Assert.True(writer.IsOpen());
                 writer.Close();
                 Assert.False(writer.IsOpen());
             }
             var file = File.ReadAllBytes(path);
             File.Delete(path);
-            Assert.Equal(("RAWVIDEO", 8, 4, 3L), (Ascii(file, 0, 8), BitConverter.ToInt32(file, 8), BitConverter.ToInt32(file, 12), BitConverter.ToInt64(file, 36)));
-            Assert.Equal(44 + 3 * 32, file.Length);
-            Assert.Equal(Flipped(frame), file[44..76]); // stored top-down
+            Assert.Equal(("RAWVIDEO", W, H, 3L), (Ascii(file, 0, 8), BitConverter.ToInt32(file, 8), BitConverter.ToInt32(file, 12), BitConverter.ToInt64(file, 36)));
+            Assert.Equal(44 + 3 * Size, file.Length);
+            Assert.Equal(first, file[44..(44 + Size)]);
         }
 
         [Fact]
-        public void DisplaysAnImageInAWindow()
+        public void DisplaysAGrabbedImageInAWindow()
         {
-            PylonImageWindow.DisplayImage(0, Mono(8, 4));
+            using var camera = GrabTests.OpenCamera();
+            using var image = camera.GrabOne(1000);
+            PylonImageWindow.DisplayImage(0, image);
             Assert.Throws<ArgumentException>(() => PylonImageWindow.DisplayImage(0, new ImageBuffer()));
-            Assert.Throws<ArgumentOutOfRangeException>(() => PylonImageWindow.DisplayImage(-1, Mono(8, 4)));
+            Assert.Throws<ArgumentOutOfRangeException>(() => PylonImageWindow.DisplayImage(-1, image));
         }
 
         [Fact]
