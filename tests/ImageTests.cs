@@ -11,6 +11,7 @@ namespace Basler.Pylon.Tests
     public class ImageTests
     {
         private const int W = GrabTests.W, H = GrabTests.H, Size = W * H; // a grabbed Mono8 image
+
         // The rows of a grabbed Mono8 image in the other order.
         private static byte[] Flipped(IImage image) =>
             Enumerable.Range(0, image.Height).Reverse().SelectMany(y => ((byte[])image.PixelData).Skip(y * image.Width).Take(image.Width)).ToArray();
