@@ -16,6 +16,10 @@ namespace Basler.Pylon.Tests
         private static byte[] Flipped(IImage image) =>
             Enumerable.Range(0, image.Height).Reverse().SelectMany(y => ((byte[])image.PixelData).Skip(y * image.Width).Take(image.Width)).ToArray();
 
+        // The stand-in's record of a window, in place of a screen.
+        [System.Runtime.InteropServices.DllImport("Basler.Pylon.ExternC")]
+        private static extern bool StandIn_GetImageWindow(long index, out ShowMode showMode, out PixelType pixelType, out uint width, out uint height);
+
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
 
         private static string Ascii(byte[] data, int offset, int count) => Encoding.ASCII.GetString(data, offset, count);
@@ -159,6 +163,8 @@ namespace Basler.Pylon.Tests
             using var camera = GrabTests.OpenCamera();
             using var image = camera.GrabOne(1000);
             PylonImageWindow.DisplayImage(0, image);
+            Assert.True(StandIn_GetImageWindow(0, out var mode, out var type, out var width, out var height));
+            Assert.Equal((ShowMode.Show, PixelType.Mono8, (uint)W, (uint)H), (mode, type, width, height));
             Assert.Throws<ArgumentException>(() => PylonImageWindow.DisplayImage(0, new ImageBuffer()));
             Assert.Throws<ArgumentOutOfRangeException>(() => PylonImageWindow.DisplayImage(-1, image));
         }

@@ -399,3 +399,14 @@ API void Global_DisplayImage(int64_t index, void* image, void** ex) {
         s.height = im->height;
     });
 }
+
+// For tests only, in place of looking at a screen: the state of the window at index; false when
+// there is none.
+API BOOL StandIn_GetImageWindow(int64_t index, int32_t* showMode, int64_t* pixelType, uint32_t* width, uint32_t* height) {
+    std::lock_guard<std::mutex> l(windowLock);
+    auto it = windows.find(uint64_t(index));
+    if (it == windows.end()) return 0;
+    *showMode = it->second.showMode, *pixelType = it->second.pixelType;
+    *width = it->second.width, *height = it->second.height;
+    return 1;
+}
