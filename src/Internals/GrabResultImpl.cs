@@ -49,27 +49,11 @@ namespace Basler.Pylon.Internals
 
         public bool GrabSucceeded => _grabResult.GrabSucceeded();
 
-        public uint GetErrorCode() => _grabResult.GetErrorCode();
-
         public string GetErrorDescription() => _grabResult.GetErrorDescription();
-
-        public PayloadType GetPayloadType() => _grabResult.GetPayloadType();
-
-        public int GetOffsetX() => (int)_grabResult.GetOffsetX();
-
-        public int GetOffsetY() => (int)_grabResult.GetOffsetY();
 
         public long GetPayloadSize() => _grabResult.GetPayloadSize();
 
-        public ulong GetBlockID() => _grabResult.GetBlockID();
-
-        public ulong GetTimeStamp() => _grabResult.GetTimeStamp();
-
-        public long GetID() => _grabResult.GetID();
-
         public long GetImageNumber() => _grabResult.GetImageNumber();
-
-        public long GetNumberOfSkippedImages() => _grabResult.GetNumberOfSkippedImages();
 
         /// <summary>
         /// The user data the buffer factory gave with the buffer; null for the runtime's own buffers.

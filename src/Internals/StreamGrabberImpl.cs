@@ -41,9 +41,9 @@ namespace Basler.Pylon.Internals
             }
         }
 
-        public void Start(GrabStrategy strategy = GrabStrategy.OneByOne, GrabLoop grabLoop = GrabLoop.ProvidedByUser)
+        public void Start()
         {
-            Start(() => _instantCamera.StartGrabbing(strategy, grabLoop));
+            Start(() => _instantCamera.StartGrabbing());
         }
 
         public void Start(long maxImages, GrabStrategy strategy = GrabStrategy.OneByOne, GrabLoop grabLoop = GrabLoop.ProvidedByUser)
@@ -62,10 +62,10 @@ namespace Basler.Pylon.Internals
             return Grab(result => _instantCamera.RetrieveResult((uint)timeoutMs, result, timeoutHandling));
         }
 
-        internal IGrabResult GrabOne(int timeoutMs, TimeoutHandling timeoutHandling)
+        internal IGrabResult GrabOne(int timeoutMs)
         {
             RaiseExceptionIfNotOpen();
-            return Grab(result => _instantCamera.GrabOne((uint)timeoutMs, result, timeoutHandling));
+            return Grab(result => _instantCamera.GrabOne((uint)timeoutMs, result));
         }
 
         internal void OnGrabStopping()

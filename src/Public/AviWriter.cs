@@ -12,17 +12,11 @@ namespace Basler.Pylon
     {
         private readonly Internals.Native.AviWriter _wrapped = new Internals.Native.AviWriter();
 
-        /// <summary>Creates the file; images added later must have this size.</summary>
+        /// <summary>Creates the file, stored bottom-up; images added later must have this size.</summary>
         public void Open(string fileName, double framesPerSecondPlayback, PixelType pixelType, int width, int height,
-            ImageOrientation orientation = ImageOrientation.BottomUp, AviCompressionOptions? compressionOptions = null)
+            AviCompressionOptions? compressionOptions = null)
         {
-            _wrapped.Open(fileName, framesPerSecondPlayback, pixelType, (uint)width, (uint)height, orientation, compressionOptions);
-        }
-
-        /// <summary>True between Open and Close.</summary>
-        public bool IsOpen()
-        {
-            return _wrapped.IsOpen();
+            _wrapped.Open(fileName, framesPerSecondPlayback, pixelType, (uint)width, (uint)height, compressionOptions: compressionOptions);
         }
 
         /// <summary>Adds an image, converted to the file's pixel format where needed.</summary>

@@ -57,6 +57,7 @@ namespace Basler.Pylon
             catch
             {
                 _instantCamera.Dispose();
+                _lockProvider.Dispose();
                 _autoInitRelease.Dispose();
                 throw;
             }
@@ -126,12 +127,12 @@ namespace Basler.Pylon
         }
 
         /// <summary>
-        /// Grabs one image with an open camera that is not grabbing; null when none came within
-        /// timeoutMs and timeoutHandling is Return.
+        /// Grabs one image with an open camera that is not grabbing; throws when none came within
+        /// timeoutMs.
         /// </summary>
-        public IGrabResult GrabOne(int timeoutMs, TimeoutHandling timeoutHandling = TimeoutHandling.ThrowException)
+        public IGrabResult GrabOne(int timeoutMs)
         {
-            return _streamGrabber.GrabOne(timeoutMs, timeoutHandling);
+            return _streamGrabber.GrabOne(timeoutMs);
         }
 
         /// <summary>
@@ -143,11 +144,11 @@ namespace Basler.Pylon
         }
 
         /// <summary>
-        /// True when the grabbing camera can take a frame trigger within timeoutMs.
+        /// True when the grabbing camera can take a frame trigger within timeoutMs; throws otherwise.
         /// </summary>
-        public bool WaitForFrameTriggerReady(int timeoutMs, TimeoutHandling timeoutHandling = TimeoutHandling.ThrowException)
+        public bool WaitForFrameTriggerReady(int timeoutMs)
         {
-            return _instantCamera.WaitForFrameTriggerReady((uint)timeoutMs, timeoutHandling);
+            return _instantCamera.WaitForFrameTriggerReady((uint)timeoutMs);
         }
 
         public bool CanWaitForFrameTriggerReady()
@@ -162,7 +163,7 @@ namespace Basler.Pylon
         {
             return obj is Camera other
                 ? string.CompareOrdinal(_state.Name, other._state.Name)
-                : throw new ArgumentException("The object is not a camera.", nameof(obj));
+                : throw new ArgumentException("The object is not a camera.", nameof(obj)).SetExceptionSource(_state.Name);
         }
 
         public void Dispose()

@@ -46,10 +46,7 @@ namespace Basler.Pylon
     public enum ImageFileFormat
     {
         Bmp = 0,
-        Tiff = 1,
-        Jpeg = 2,
-        Png = 3,
-        Raw = 4
+        Png = 3
     }
 
     /// <summary>
@@ -94,9 +91,7 @@ namespace Basler.Pylon
     /// </summary>
     public enum Endianness
     {
-        Auto = 0,
-        Little = 1,
-        Big = 2
+        Auto = 0
     }
 
     /// <summary>

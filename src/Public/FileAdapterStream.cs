@@ -1,4 +1,3 @@
-using System.IO;
 using Basler.Pylon.Internals.Native;
 
 namespace Basler.Pylon

@@ -11,10 +11,7 @@ namespace Basler.Pylon
     /// </summary>
     public enum CommandStatus : uint
     {
-        Ok = 0,
-        NoRefTime = 0xE1018013,
-        Overflow = 0xE1018015,
-        ActionLate = 0xE1018016
+        Ok = 0
     }
 
     /// <summary>
@@ -67,17 +64,14 @@ namespace Basler.Pylon
 
         public bool RenounceRemoteDevice(string ipAddress) => _wrapped.RenounceRemoteDevice(ipAddress);
 
-        public bool BroadcastIpConfiguration(string macAddress, bool enablePersistentIp, bool enableDhcp, string ipAddress, string subnetMask, string defaultGateway, string userdefinedName)
-            => _wrapped.BroadcastIpConfiguration(macAddress, enablePersistentIp, enableDhcp, ipAddress, subnetMask, defaultGateway, userdefinedName);
-
         /// <summary>
-        /// Sends an action command to the devices whose keys and mask match; up to numResults answers are appended to results.
+        /// Broadcasts an action command to the devices whose keys and mask match; up to numResults answers are appended to results.
         /// Returns true when numResults answers arrived.
         /// </summary>
-        public bool IssueActionCommand(uint deviceKey, uint groupKey, uint groupMask, string broadcastAddress = "255.255.255.255", uint timeoutMs = 0, uint numResults = 0, List<CommandResult> results = null)
+        public bool IssueActionCommand(uint deviceKey, uint groupKey, uint groupMask, uint numResults = 0, List<CommandResult> results = null)
         {
             var answers = results == null ? null : new List<NativeCommandResult>();
-            bool ret = _wrapped.IssueActionCommand(deviceKey, groupKey, groupMask, broadcastAddress, timeoutMs, numResults, answers);
+            bool ret = _wrapped.IssueActionCommand(deviceKey, groupKey, groupMask, numResults: numResults, results: answers);
             results?.AddRange(answers.Select(a => new CommandResult(a)));
             return ret;
         }
@@ -85,10 +79,10 @@ namespace Basler.Pylon
         /// <summary>
         /// Like <see cref="IssueActionCommand"/>, the action taking place at actionTimeNs.
         /// </summary>
-        public bool IssueScheduledActionCommand(uint deviceKey, uint groupKey, uint groupMask, ulong actionTimeNs, string broadcastAddress = "255.255.255.255", uint timeoutMs = 0, uint numResults = 0, List<CommandResult> results = null)
+        public bool IssueScheduledActionCommand(uint deviceKey, uint groupKey, uint groupMask, ulong actionTimeNs, uint numResults = 0, List<CommandResult> results = null)
         {
             var answers = results == null ? null : new List<NativeCommandResult>();
-            bool ret = _wrapped.IssueScheduledActionCommand(deviceKey, groupKey, groupMask, actionTimeNs, broadcastAddress, timeoutMs, numResults, answers);
+            bool ret = _wrapped.IssueScheduledActionCommand(deviceKey, groupKey, groupMask, actionTimeNs, numResults: numResults, results: answers);
             results?.AddRange(answers.Select(a => new CommandResult(a)));
             return ret;
         }

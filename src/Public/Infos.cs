@@ -15,14 +15,23 @@ namespace Basler.Pylon
         string this[string key] { get; }
     }
 
+    /// <summary>
+    /// Properties of a camera, from camera enumeration.
+    /// </summary>
     public interface ICameraInfo : IInfo
     {
     }
 
+    /// <summary>
+    /// Properties of an interface of a transport layer.
+    /// </summary>
     public interface IInterfaceInfo : IInfo
     {
     }
 
+    /// <summary>
+    /// Properties of a transport layer.
+    /// </summary>
     public interface ITransportLayerInfo : IInfo
     {
     }

@@ -1,4 +1,4 @@
-// Namespaces and types that first-commit files import without using any member.
+// Namespaces and types that files of the library import without using any member.
 namespace Basler.Pylon
 {
     internal static class PInvokeErrorMessages

@@ -8,8 +8,7 @@ namespace Basler.Pylon
     /// </summary>
     public enum ContentType
     {
-        Xml = 0,
-        ZippedXml = 1
+        Xml = 0
     }
 
     /// <summary>
@@ -30,23 +29,17 @@ namespace Basler.Pylon
         }
 
         /// <summary>
-        /// The parameters the description defines, as one group named deviceName. A description
+        /// The parameters the description defines, as one group named Device. A description
         /// that cannot be read fails here.
         /// </summary>
-        public IParameterCollection CreateNodeMap(string deviceName = "Device")
+        public IParameterCollection CreateNodeMap()
         {
-            var state = new ObjectStateTracker(this) { ObjectState = State.Open, Name = deviceName };
+            const string group = "Device";
+            var state = new ObjectStateTracker(this) { ObjectState = State.Open, Name = group };
             var parameters = new GenApiParameterCollection(state);
-            parameters.AnnounceWrapper(deviceName, false);
-            parameters.Attach(deviceName, _wrapped.CreateNodeMap(deviceName));
+            parameters.AnnounceWrapper(group, false);
+            parameters.Attach(group, _wrapped.CreateNodeMap(group));
             return parameters;
-        }
-
-        public List<string> GetSupportedSchemaVersions()
-        {
-            var versions = new List<string>();
-            _wrapped.GetSupportedSchemaVersions(versions);
-            return versions;
         }
 
         public void Dispose()

@@ -10,6 +10,7 @@ namespace Basler.Pylon
         void ParseAndSetValue(string value);
     }
 
+    /// <summary>An integer parameter.</summary>
     public interface IIntegerParameter : IParameter
     {
         void SetValue(long value);
@@ -19,6 +20,7 @@ namespace Basler.Pylon
         long GetIncrement();
     }
 
+    /// <summary>A floating-point parameter.</summary>
     public interface IFloatParameter : IParameter
     {
         void SetValue(double value);
@@ -28,27 +30,30 @@ namespace Basler.Pylon
         double? GetIncrement();
     }
 
+    /// <summary>An enumeration parameter, whose value is one of a set of names.</summary>
     public interface IEnumParameter : IParameter, IEnumerable<string>
     {
         bool CanSetValue(string value);
         void SetValue(string value);
         string GetValue();
         IEnumerable<string> GetAllValues();
-        IAdvancedParameterAccess GetAdvancedValueProperties(string value);
     }
 
+    /// <summary>A boolean parameter.</summary>
     public interface IBooleanParameter : IParameter
     {
         void SetValue(bool value);
         bool GetValue();
     }
 
+    /// <summary>A command parameter.</summary>
     public interface ICommandParameter : IParameter
     {
         void Execute();
         bool IsExecuting();
     }
 
+    /// <summary>A string parameter.</summary>
     public interface IStringParameter : IParameter
     {
         void SetValue(string value);
@@ -56,20 +61,18 @@ namespace Basler.Pylon
         int GetMaxLength();
     }
 
+    /// <summary>A register parameter: a block of bytes.</summary>
     public interface IArrayParameter : IParameter
     {
-        void ReadRaw(IntPtr buffer, long bufferSize);
         void Read<T>(ref T[] buffer);
-        void WriteRaw(IntPtr buffer, long bufferSize);
         void Write<T>(ref T[] buffer);
         long GetLength();
     }
 
+    /// <summary>A port parameter: raw access by address.</summary>
     public interface IRawParameter : IParameter
     {
-        void ReadRaw(long address, IntPtr buffer, long size);
         void ReadRaw<T>(long address, ref T[] buffer, int startIndex, int length);
-        void WriteRaw(long address, IntPtr buffer, long size);
         void WriteRaw<T>(long address, T[] buffer, int startIndex, int length);
     }
 
@@ -88,7 +91,6 @@ namespace Basler.Pylon
         IIntegerParameter this[IntegerName name] { get; }
         IFloatParameter this[FloatName name] { get; }
         IEnumParameter this[EnumName name] { get; }
-        IEnumParameter this[ParameterListEnum name] { get; }
         ICommandParameter this[CommandName name] { get; }
         IStringParameter this[StringName name] { get; }
         IBooleanParameter this[BooleanName name] { get; }
@@ -96,12 +98,7 @@ namespace Basler.Pylon
         IParameter this[string name] { get; }
         bool Contains(IntegerName name);
         bool Contains(FloatName name);
-        bool Contains(EnumName name);
-        bool Contains(CommandName name);
-        bool Contains(StringName name);
         bool Contains(BooleanName name);
-        bool Contains(ArrayName name);
-        bool Contains(string name);
         void Load(string filename, string parameterPath);
         void Save(string filename, string parameterPath);
         void Refresh();
@@ -133,7 +130,6 @@ namespace Basler.Pylon
     /// <summary>Name of an enumeration parameter that is a list entry.</summary>
     public sealed class ParameterListEnum : IParameterListEnum
     {
-        public ParameterListEnum(string name) { Name = name; }
         public string Name { get; }
     }
 

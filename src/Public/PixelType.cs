@@ -12,7 +12,6 @@ namespace Basler.Pylon
         Mono2packed = (long)PixelKind.Mono | (long)PixelBits._2 | 0x0038,
         Mono4packed = (long)PixelKind.Mono | (long)PixelBits._4 | 0x0039,
         Mono8 = (long)PixelKind.Mono | (long)PixelBits._8 | 0x0001,
-        Mono8signed = (long)PixelKind.Mono | (long)PixelBits._8 | 0x0002,
         Mono10 = (long)PixelKind.Mono | (long)PixelBits._16 | 0x0003,
         Mono10packed = (long)PixelKind.Mono | (long)PixelBits._12 | 0x0004,
         Mono12 = (long)PixelKind.Mono | (long)PixelBits._16 | 0x0005,

@@ -40,7 +40,7 @@ namespace Basler.Pylon
         /// </summary>
         IBufferFactory BufferFactory { get; set; }
 
-        void Start(GrabStrategy strategy = GrabStrategy.OneByOne, GrabLoop grabLoop = GrabLoop.ProvidedByUser);
+        void Start();
 
         /// <summary>
         /// Grabbing stops by itself after maxImages results were retrieved.
@@ -56,6 +56,9 @@ namespace Basler.Pylon
         IGrabResult RetrieveResult(int timeoutMs, TimeoutHandling timeoutHandling);
     }
 
+    /// <summary>
+    /// The result of the grabbed image, valid while the handlers run.
+    /// </summary>
     public class ImageGrabbedEventArgs : EventArgs
     {
         public ImageGrabbedEventArgs(IGrabResult grabResult)
@@ -66,6 +69,9 @@ namespace Basler.Pylon
         public IGrabResult GrabResult { get; }
     }
 
+    /// <summary>
+    /// The message of a grab error.
+    /// </summary>
     public class GrabErrorEventArgs : EventArgs
     {
         public GrabErrorEventArgs(string errorMessage)

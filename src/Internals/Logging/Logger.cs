@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace Basler.Pylon.Internals.Logging
 {
     /// <summary>
