@@ -31,7 +31,7 @@ namespace Basler.Pylon.Internals
         public IntPtr PixelDataPointer => _grabResult.GetBuffer();
 
         /// <summary>
-        /// A managed copy of the payload, made on first use.
+        /// A managed copy of the payload, made on first use; empty when the grab delivered none.
         /// </summary>
         public object PixelData
         {
@@ -40,7 +40,8 @@ namespace Basler.Pylon.Internals
                 if (_pixelData == null)
                 {
                     var data = new byte[GetPayloadSize()];
-                    Marshal.Copy(PixelDataPointer, data, 0, data.Length);
+                    if (data.Length != 0)
+                        Marshal.Copy(PixelDataPointer, data, 0, data.Length);
                     _pixelData = data;
                 }
                 return _pixelData;
