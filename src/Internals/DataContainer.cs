@@ -48,12 +48,18 @@ namespace Basler.Pylon.Internals
             _component = component;
         }
 
+        public bool IsValid => _component.IsValid();
         public ComponentType ComponentType => _component.GetComponentType();
         public PixelType PixelType => _component.GetPixelType();
         public long Width => _component.GetWidth();
         public long Height => _component.GetHeight();
+        public long OffsetX => _component.GetOffsetX();
+        public long OffsetY => _component.GetOffsetY();
+        public long PaddingX => (long)_component.GetPaddingX();
         public long DataSize => _component.GetDataSize();
         public IntPtr PixelDataPointer => _component.GetData();
+        public ulong Timestamp => _component.GetTimeStamp();
+        public ulong SourceId => _component.GetSourceId();
 
         public void Dispose()
         {

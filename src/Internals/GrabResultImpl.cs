@@ -31,7 +31,7 @@ namespace Basler.Pylon.Internals
         public IntPtr PixelDataPointer => _grabResult.GetBuffer();
 
         /// <summary>
-        /// A managed copy of the payload, made on first use; empty when the grab delivered none.
+        /// A managed copy of the payload, made on first use.
         /// </summary>
         public object PixelData
         {
@@ -40,8 +40,7 @@ namespace Basler.Pylon.Internals
                 if (_pixelData == null)
                 {
                     var data = new byte[GetPayloadSize()];
-                    if (data.Length != 0)
-                        Marshal.Copy(PixelDataPointer, data, 0, data.Length);
+                    Marshal.Copy(PixelDataPointer, data, 0, data.Length);
                     _pixelData = data;
                 }
                 return _pixelData;
@@ -50,11 +49,27 @@ namespace Basler.Pylon.Internals
 
         public bool GrabSucceeded => _grabResult.GrabSucceeded();
 
+        public uint GetErrorCode() => _grabResult.GetErrorCode();
+
         public string GetErrorDescription() => _grabResult.GetErrorDescription();
+
+        public PayloadType GetPayloadType() => _grabResult.GetPayloadType();
+
+        public int GetOffsetX() => (int)_grabResult.GetOffsetX();
+
+        public int GetOffsetY() => (int)_grabResult.GetOffsetY();
 
         public long GetPayloadSize() => _grabResult.GetPayloadSize();
 
+        public ulong GetBlockID() => _grabResult.GetBlockID();
+
+        public ulong GetTimeStamp() => _grabResult.GetTimeStamp();
+
+        public long GetID() => _grabResult.GetID();
+
         public long GetImageNumber() => _grabResult.GetImageNumber();
+
+        public long GetNumberOfSkippedImages() => _grabResult.GetNumberOfSkippedImages();
 
         /// <summary>
         /// The user data the buffer factory gave with the buffer; null for the runtime's own buffers.

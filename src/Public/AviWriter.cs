@@ -12,11 +12,11 @@ namespace Basler.Pylon
     {
         private readonly Internals.Native.AviWriter _wrapped = new Internals.Native.AviWriter();
 
-        /// <summary>Creates the file, stored bottom-up; images added later must have this size.</summary>
+        /// <summary>Creates the file; images added later must have this size.</summary>
         public void Open(string fileName, double framesPerSecondPlayback, PixelType pixelType, int width, int height,
-            AviCompressionOptions? compressionOptions = null)
+            ImageOrientation orientation = ImageOrientation.BottomUp, AviCompressionOptions? compressionOptions = null)
         {
-            _wrapped.Open(fileName, framesPerSecondPlayback, pixelType, (uint)width, (uint)height, compressionOptions: compressionOptions);
+            _wrapped.Open(fileName, framesPerSecondPlayback, pixelType, (uint)width, (uint)height, orientation, compressionOptions);
         }
 
         /// <summary>Adds an image, converted to the file's pixel format where needed.</summary>

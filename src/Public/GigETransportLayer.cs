@@ -64,6 +64,9 @@ namespace Basler.Pylon
 
         public bool RenounceRemoteDevice(string ipAddress) => _wrapped.RenounceRemoteDevice(ipAddress);
 
+        public bool BroadcastIpConfiguration(string macAddress, bool enablePersistentIp, bool enableDhcp, string ipAddress, string subnetMask, string defaultGateway, string userdefinedName)
+            => _wrapped.BroadcastIpConfiguration(macAddress, enablePersistentIp, enableDhcp, ipAddress, subnetMask, defaultGateway, userdefinedName);
+
         /// <summary>
         /// Broadcasts an action command to the devices whose keys and mask match; up to numResults answers are appended to results.
         /// Returns true when numResults answers arrived.

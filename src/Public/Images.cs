@@ -20,12 +20,18 @@ namespace Basler.Pylon
     /// </summary>
     public interface IDataComponent : IDisposable
     {
+        bool IsValid { get; }
         ComponentType ComponentType { get; }
         PixelType PixelType { get; }
         long Width { get; }
         long Height { get; }
+        long OffsetX { get; }
+        long OffsetY { get; }
+        long PaddingX { get; }
         long DataSize { get; }
         IntPtr PixelDataPointer { get; }
+        ulong Timestamp { get; }
+        ulong SourceId { get; }
     }
 
     /// <summary>
@@ -44,9 +50,17 @@ namespace Basler.Pylon
     public interface IGrabResult : IImage, IDisposable
     {
         bool GrabSucceeded { get; }
+        uint GetErrorCode();
         string GetErrorDescription();
+        PayloadType GetPayloadType();
+        int GetOffsetX();
+        int GetOffsetY();
         long GetPayloadSize();
+        ulong GetBlockID();
+        ulong GetTimeStamp();
+        long GetID();
         long GetImageNumber();
+        long GetNumberOfSkippedImages();
         object GetBufferContext();
         IDataContainer GetDataContainer();
     }

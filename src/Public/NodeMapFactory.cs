@@ -42,6 +42,13 @@ namespace Basler.Pylon
             return parameters;
         }
 
+        public List<string> GetSupportedSchemaVersions()
+        {
+            var versions = new List<string>();
+            _wrapped.GetSupportedSchemaVersions(versions);
+            return versions;
+        }
+
         public void Dispose()
         {
             _wrapped.Dispose();

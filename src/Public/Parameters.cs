@@ -37,6 +37,7 @@ namespace Basler.Pylon
         void SetValue(string value);
         string GetValue();
         IEnumerable<string> GetAllValues();
+        IAdvancedParameterAccess GetAdvancedValueProperties(string value);
     }
 
     /// <summary>A boolean parameter.</summary>
@@ -64,7 +65,9 @@ namespace Basler.Pylon
     /// <summary>A register parameter: a block of bytes.</summary>
     public interface IArrayParameter : IParameter
     {
+        void ReadRaw(IntPtr buffer, long bufferSize);
         void Read<T>(ref T[] buffer);
+        void WriteRaw(IntPtr buffer, long bufferSize);
         void Write<T>(ref T[] buffer);
         long GetLength();
     }
@@ -72,7 +75,9 @@ namespace Basler.Pylon
     /// <summary>A port parameter: raw access by address.</summary>
     public interface IRawParameter : IParameter
     {
+        void ReadRaw(long address, IntPtr buffer, long size);
         void ReadRaw<T>(long address, ref T[] buffer, int startIndex, int length);
+        void WriteRaw(long address, IntPtr buffer, long size);
         void WriteRaw<T>(long address, T[] buffer, int startIndex, int length);
     }
 
@@ -91,6 +96,7 @@ namespace Basler.Pylon
         IIntegerParameter this[IntegerName name] { get; }
         IFloatParameter this[FloatName name] { get; }
         IEnumParameter this[EnumName name] { get; }
+        IEnumParameter this[ParameterListEnum name] { get; }
         ICommandParameter this[CommandName name] { get; }
         IStringParameter this[StringName name] { get; }
         IBooleanParameter this[BooleanName name] { get; }
@@ -98,7 +104,12 @@ namespace Basler.Pylon
         IParameter this[string name] { get; }
         bool Contains(IntegerName name);
         bool Contains(FloatName name);
+        bool Contains(EnumName name);
+        bool Contains(CommandName name);
+        bool Contains(StringName name);
         bool Contains(BooleanName name);
+        bool Contains(ArrayName name);
+        bool Contains(string name);
         void Load(string filename, string parameterPath);
         void Save(string filename, string parameterPath);
         void Refresh();
@@ -130,6 +141,7 @@ namespace Basler.Pylon
     /// <summary>Name of an enumeration parameter that is a list entry.</summary>
     public sealed class ParameterListEnum : IParameterListEnum
     {
+        public ParameterListEnum(string name) { Name = name; }
         public string Name { get; }
     }
 
