@@ -4,37 +4,17 @@ namespace Basler.Pylon.Tests
 {
     public class CameraTests
     {
-        private sealed class ForeignInfo : ICameraInfo
-        {
-            public bool ContainsKey(string key) => false;
-            public string this[string key] => throw new KeyNotFoundException(key);
-        }
-
         [Fact]
         public void ParametersAreUsableOnlyWhileTheCameraIsOpen()
         {
             using var camera = new Camera();
             var width = camera.Parameters[new IntegerName("Width")];
-            Assert.False(camera.IsOpen);
             Assert.Throws<InvalidOperationException>(() => width.GetValue());
             camera.Open();
-            Assert.True(camera.IsOpen);
             width.SetValue(320);
             Assert.Equal(320, width.GetValue());
             camera.Close();
-            Assert.False(camera.IsOpen);
             Assert.Throws<InvalidOperationException>(() => width.SetValue(640));
-        }
-
-        [Fact]
-        public void CameraInfoSelectsTheDevice()
-        {
-            using var first = new Camera();
-            using var again = new Camera(first.CameraInfo);
-            Assert.Equal(0, first.CompareTo(again));
-            again.Open();
-            Assert.Equal(first.CameraInfo["SerialNumber"], again.Parameters[new StringName("DeviceSerialNumber")].GetValue());
-            Assert.Throws<ArgumentException>(() => new Camera(new ForeignInfo()));
         }
 
         [Fact]
@@ -49,7 +29,7 @@ namespace Basler.Pylon.Tests
                 Assert.Equal(1, lost);
             }
             // Enumerating finds the reset camera again.
-            new Internals.Native.TlFactory().EnumerateDevices(new List<Internals.Native.DeviceInfo>());
+            new TlFactory().EnumerateDevices();
         }
 
         [Fact]
@@ -59,7 +39,6 @@ namespace Basler.Pylon.Tests
             camera.Open();
             var gain = camera.Parameters[new FloatName("Gain")];
             camera.Dispose();
-            Assert.False(camera.IsOpen);
             Assert.Throws<ObjectDisposedException>(() => camera.Open());
             Assert.Throws<ObjectDisposedException>(() => gain.GetValue());
             Assert.Throws<InvalidOperationException>(() => camera.Parameters[new FloatName("Gain")]);

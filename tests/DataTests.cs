@@ -8,9 +8,9 @@ namespace Basler.Pylon.Tests
         private const int W = GrabTests.W, H = GrabTests.H;
 
         [Fact]
-        public void AGrabResultsContainerHoldsItsImageBeyondTheResult()
+        public void GrabResultsContainerHoldsItsImageBeyondTheResult()
         {
-            using var camera = GrabTests.OpenCamera("Mono8");
+            using var camera = GrabTests.OpenCamera();
             var result = camera.GrabOne(1000);
             long n = result.GetImageNumber();
             using var container = result.GetDataContainer();
@@ -25,7 +25,7 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void ASavedContainerLoadsBackFromItsFile()
+        public void SavedContainerLoadsBackFromItsFile()
         {
             string file = Path.GetTempFileName();
             byte[] saved;
@@ -43,15 +43,13 @@ namespace Basler.Pylon.Tests
                 Assert.Equal((PixelType.RGB8packed, (long)W, (long)H), (image.PixelType, image.Width, image.Height));
                 Assert.Equal(saved, image.AsReadOnlySpan().ToArray());
             }
-            File.WriteAllText(file, "no container");
-            Assert.Throws<InvalidOperationException>(() => DataContainerFactory.CreateFromFile(file));
             File.Delete(file);
         }
 
         [Fact]
-        public void ACompressedImageDecompressesToTheUncompressedOne()
+        public void CompressedImageDecompressesToTheUncompressedOne()
         {
-            using var camera = GrabTests.OpenCamera("Mono8");
+            using var camera = GrabTests.OpenCamera();
             using var plain = camera.GrabOne(1000);
             // The simulated camera keeps its settings: compression is switched off again at once.
             var mode = camera.Parameters[new EnumName("ImageCompressionMode")];

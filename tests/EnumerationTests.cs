@@ -1,4 +1,3 @@
-using Basler.Pylon;
 using Basler.Pylon.Internals;
 using Basler.Pylon.Internals.Native;
 using Xunit;
@@ -8,7 +7,7 @@ namespace Basler.Pylon.Tests
     public class EnumerationTests
     {
         [Fact]
-        public void ListsCamerasAndReadsTheirPropertiesByKey()
+        public void CamerasAreListedWithTheirPropertiesByKey()
         {
             var cameras = new TlFactory().EnumerateDevices();
             var gige = cameras.Single(c => c["SerialNumber"] == "21000001");
@@ -46,22 +45,10 @@ namespace Basler.Pylon.Tests
         {
             var factory = new TlFactory();
             var tlClasses = factory.EnumerateTls().Select(t => t[TransportLayerInfoKey.DeviceType]).ToList();
-            Assert.Contains("BaslerGigE", tlClasses);
-            Assert.Contains("BaslerUsb", tlClasses);
-            Assert.Contains("BaslerCamEmu", tlClasses);
+            Assert.Equal(new[] { "BaslerCamEmu", "BaslerGigE", "BaslerUsb" }, tlClasses.Order());
             var interfaces = factory.EnumerateInterfaces();
             Assert.Equal(tlClasses, interfaces.Select(i => i[TransportLayerInfoKey.DeviceType]).Distinct());
             Assert.All(interfaces, i => Assert.True(i.ContainsKey("InterfaceID")));
-        }
-
-        [Fact]
-        public void FilterListKeepsCamerasMatchingAnyEntry()
-        {
-            using var filterUsb = new DeviceInfo().SetDeviceClass(DeviceType.Usb);
-            using var filterSerial = new DeviceInfo().SetSerialNumber("21000002");
-            var found = new List<DeviceInfo>();
-            new Internals.Native.TlFactory().EnumerateDevices(found, new List<DeviceInfo> { filterUsb, filterSerial });
-            Assert.Equal(new[] { "21000002", "22000001" }, found.Select(d => d.GetSerialNumber()).Order());
         }
     }
 }

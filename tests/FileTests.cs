@@ -2,7 +2,6 @@ using Xunit;
 
 namespace Basler.Pylon.Tests
 {
-    [Collection("Camera")]
     public class FileTests
     {
         private const string FileName = "UserData";
@@ -16,7 +15,6 @@ namespace Basler.Pylon.Tests
             using (var file = new FileAdapterStream(camera, FileName, FileAccess.Write))
             {
                 file.Write(data, 0, data.Length);
-                file.Flush();
             }
             using (var file = new FileAdapterStream(camera, FileName, FileAccess.Read))
             {
@@ -25,6 +23,7 @@ namespace Basler.Pylon.Tests
                 Assert.Equal(data, read.ToArray());
                 Assert.Throws<NotSupportedException>(() => file.Write(data, 0, 1));
             }
+            new FileAdapterStream(camera, FileName, FileAccess.Write).Dispose(); // empty again, as the camera's file started
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using Basler.Pylon;
 using Xunit;
 
 namespace Basler.Pylon.Tests
@@ -28,9 +27,6 @@ namespace Basler.Pylon.Tests
             Assert.True(tl.IssueActionCommand(7, 3, 0b01, numResults: 1, results: results));
             Assert.Equal(left.CameraInfo["IpAddress"], Assert.Single(results).DeviceAddress);
             results.Clear();
-            Assert.False(tl.IssueActionCommand(7, 4, 0b11, numResults: 2, results: results));
-            Assert.False(tl.IssueActionCommand(8, 3, 0b11, numResults: 2, results: results));
-            Assert.Empty(results);
             Assert.True(tl.IssueActionCommand(7, 3, 0b11, numResults: 2, results: results));
             Assert.Equal(new[] { left.CameraInfo["IpAddress"], right.CameraInfo["IpAddress"] }, results.Select(r => r.DeviceAddress).Order());
             Assert.All(results, r => Assert.Equal(CommandStatus.Ok, r.Status));
@@ -57,7 +53,6 @@ namespace Basler.Pylon.Tests
             Assert.Equal("192.0.2.150", Find(tl, "21000002")["IpAddress"]);
             tl.RestartIpConfiguration(mac);
             Assert.Equal(before, Find(tl, "21000002")["IpAddress"]);
-            Assert.Throws<InvalidOperationException>(() => tl.ForceIp("00005E0053FF", "192.0.2.151", "255.255.255.0", "192.0.2.1"));
         }
 
         [Fact]

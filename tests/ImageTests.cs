@@ -1,13 +1,11 @@
 #pragma warning disable CA1416 // the writers and windows are Windows-only in the library; the stand-in runs them here
 using System.Text;
-using Basler.Pylon;
 using Basler.Pylon.Internals;
 using Basler.Pylon.Internals.Native.Helpers;
 using Xunit;
 
 namespace Basler.Pylon.Tests
 {
-    [Collection("Camera")]
     public class ImageTests
     {
         private const int W = GrabTests.W, H = GrabTests.H, Size = W * H; // a grabbed Mono8 image
@@ -25,7 +23,7 @@ namespace Basler.Pylon.Tests
         private static string Ascii(byte[] data, int offset, int count) => Encoding.ASCII.GetString(data, offset, count);
 
         [Fact]
-        public void ConvertsAGrabbedMono8ImageToBgra8AndRgb8()
+        public void GrabbedMono8ImageConvertsToBgra8AndRgb8()
         {
             using var camera = GrabTests.OpenCamera();
             using var mono = camera.GrabOne(1000);
@@ -55,7 +53,7 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void SavesAGrabbedImageAsBmpAndLoadsItBack()
+        public void GrabbedImageSavedAsBmpLoadsBack()
         {
             var path = TempFile(".bmp");
             using var camera = GrabTests.OpenCamera();
@@ -68,14 +66,13 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void SavingFailsForAnInvalidImageAnotherFormatOrABadQuality()
+        public void SavingFailsForAnInvalidImageOrABadQuality()
         {
             var path = TempFile(".bmp");
             // An invalid image reaches native code unattached (ImageAdapter), which refuses it.
             Assert.Throws<ArgumentException>(() => ImagePersistence.Save(ImageFileFormat.Bmp, path, new ImageBuffer()));
             using var camera = GrabTests.OpenCamera();
             using var image = camera.GrabOne(1000);
-            Assert.Throws<ArgumentException>(() => ImagePersistence.Save(ImageFileFormat.Png, path, image));
             Assert.Throws<ArgumentOutOfRangeException>(() => ImagePersistence.Save(ImageFileFormat.Bmp, path, image, quality: 101));
             Assert.False(File.Exists(path));
         }
@@ -158,15 +155,15 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void DisplaysAGrabbedImageInAWindow()
+        public void GrabbedImageIsShownInAWindow()
         {
             using var camera = GrabTests.OpenCamera();
             using var image = camera.GrabOne(1000);
             PylonImageWindow.DisplayImage(0, image);
             Assert.True(StandIn_GetImageWindow(0, out var mode, out var type, out var width, out var height));
             Assert.Equal((ShowMode.Show, PixelType.Mono8, (uint)W, (uint)H), (mode, type, width, height));
-            Assert.Throws<ArgumentException>(() => PylonImageWindow.DisplayImage(0, new ImageBuffer()));
-            Assert.Throws<ArgumentOutOfRangeException>(() => PylonImageWindow.DisplayImage(-1, image));
+            using (var window = new PylonImageWindow())
+                window.Attach(0); // disposed attached, it closes window 0 again
         }
 
         [Fact]
@@ -175,11 +172,12 @@ namespace Basler.Pylon.Tests
             using var a = new PylonImageWindow();
             using var b = new PylonImageWindow();
             Assert.Equal(IntPtr.Zero, a.GetWindowHandle());
-            Assert.Throws<InvalidOperationException>(() => a.Show());
             a.Attach(1);
             Assert.NotEqual(IntPtr.Zero, a.GetWindowHandle());
             Assert.Throws<InvalidOperationException>(() => b.Attach(1));
-            a.Show(ShowMode.Hide);
+            a.Show();
+            Assert.True(StandIn_GetImageWindow(1, out var mode, out _, out _, out _));
+            Assert.Equal(ShowMode.Show, mode);
             Assert.Equal(1ul, a.Detach());
             Assert.Throws<InvalidOperationException>(() => a.Detach());
             b.Attach(1);

@@ -17,13 +17,15 @@ namespace Basler.Pylon.Tests
         public void AutoInitReleaseInitializesAndTerminatesTheNativeLibrary()
         {
             var library = PylonLibrary.Instance;
-            Assert.Equal(0, library.GetRefCount());
             using (new AutoInitRelease())
             {
                 Assert.Equal(1, library.GetRefCount());
+                Assert.False(library.Shutdown()); // refused while a reference remains
+                // Init reached the native initialize: a terminate of our own passes (and is undone).
+                Global.PylonTerminate(true);
+                Global.PylonInitialize();
             }
-            // Release reached the native terminate: a count left at 1 means the terminate failed
-            // natively, and a second terminate is refused because nothing is initialized.
+            // Release reached the native terminate: another one is refused, nothing being initialized.
             Assert.Equal(0, library.GetRefCount());
             Assert.Throws<InvalidOperationException>(() => Global.PylonTerminate(true));
             Assert.False(library.Release());
@@ -47,6 +49,7 @@ namespace Basler.Pylon.Tests
             var e = Assert.Throws<TypeInitializationException>(() => RuntimeHelpers.RunModuleConstructor(assembly.ManifestModule.ModuleHandle));
             Assert.Contains("Mismatch", e.InnerException.Message);
             context.Unload();
+            Directory.Delete(dir, true);
         }
     }
 }

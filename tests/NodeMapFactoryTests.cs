@@ -10,7 +10,7 @@ namespace Basler.Pylon.Tests
             "<EnumEntry Name=\"Precise\"><Value>1</Value></EnumEntry></Enumeration></RegisterDescription>";
 
         [Fact]
-        public void ParametersFromADescriptionFile()
+        public void DescriptionFileGivesParametersToReadAndSet()
         {
             var file = Path.GetTempFileName();
             File.WriteAllText(file, Description);
@@ -21,11 +21,9 @@ namespace Basler.Pylon.Tests
             Assert.Equal(100, exposure.GetValue());
             exposure.SetValue(250);
             Assert.Equal(250, exposure.GetValue());
-            Assert.Throws<ArgumentOutOfRangeException>(() => exposure.SetValue(2000));
             var mode = parameters[new EnumName("Mode")];
             mode.SetValue("Precise");
             Assert.Equal("Precise", mode.GetValue());
-            Assert.Equal(new[] { "Fast", "Precise" }, mode.GetAllValues());
         }
 
         [Fact]

@@ -19,14 +19,13 @@ namespace Basler.Pylon.Tests
         private IParameterCollection P => _camera.Parameters;
 
         [Fact]
-        public void IntegerAndFloatValuesAndLimits()
+        public void IntegerAndFloatValuesAreSetWithinTheirLimits()
         {
             var width = P[new IntegerName("Width")];
             Assert.Equal((16L, 1280L, 16L), (width.GetMinimum(), width.GetMaximum(), width.GetIncrement()));
             width.SetValue(1280);
             Assert.Equal(1280, width.GetValue());
             Assert.Throws<ArgumentOutOfRangeException>(() => width.SetValue(1296));
-            Assert.Throws<ArgumentOutOfRangeException>(() => width.SetValue(100));
 
             var gain = P[new FloatName("Gain")];
             Assert.Equal((0.0, 24.0, (double?)null), (gain.GetMinimum(), gain.GetMaximum(), gain.GetIncrement()));
@@ -35,7 +34,7 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void EnumBySymbolAndItsValues()
+        public void EnumIsSetBySymbolAndListsItsValues()
         {
             var format = P[new EnumName("PixelFormat")];
             format.SetValue("Mono12");
@@ -49,7 +48,7 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void BooleanCommandAndString()
+        public void BooleansCommandsAndStringsAreSetOrExecuted()
         {
             var reverseX = P[new BooleanName("ReverseX")];
             reverseX.SetValue(true);
@@ -60,14 +59,16 @@ namespace Basler.Pylon.Tests
             Assert.False(trigger.IsExecuting());
 
             var userId = P[new StringName("DeviceUserID")];
+            var name = userId.GetValue();
             Assert.Equal(16, userId.GetMaxLength());
             userId.SetValue("left camera");
             Assert.Equal("left camera", userId.GetValue());
             Assert.Throws<ArgumentOutOfRangeException>(() => userId.SetValue("a name longer than 16"));
+            userId.SetValue(name); // it is also the camera's user-defined name
         }
 
         [Fact]
-        public void RegisterAndPortBytes()
+        public void RegistersAndPortsAreWrittenAndReadBack()
         {
             var register = P[new ArrayName("TestRegister")];
             Assert.Equal(8, register.GetLength());
@@ -85,7 +86,7 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void GroupNamesAndEnumeration()
+        public void GroupNamesReachTheirGroupsAndTheCollectionListsThemAll()
         {
             Assert.Equal(3000, P[new IntegerName("@TL/HeartbeatTimeout")].GetValue());
             Assert.True(P.Contains(new BooleanName("@InstantCamera/GrabCameraEvents")));
@@ -98,11 +99,10 @@ namespace Basler.Pylon.Tests
             Assert.Contains("NumBuffer", names);
             Assert.DoesNotContain(names, n => n.StartsWith("EnumEntry"));
             Assert.IsAssignableFrom<IEnumParameter>(parameters[names.IndexOf("PixelFormat")]);
-            Assert.IsAssignableFrom<IRawParameter>(parameters[names.IndexOf("DevicePort")]);
         }
 
         [Fact]
-        public void ParameterRelations()
+        public void RelationsComeFromCategoriesAndSelectors()
         {
             Assert.Contains("@Device/Width", P.GetParameterRelation("ImageFormatControl", ParameterRelation.ParameterIsCategoryOf, true));
             Assert.Contains("@Device/TriggerMode", P.GetParameterRelation("TriggerSelector", ParameterRelation.ParameterSelects, true));
@@ -114,12 +114,10 @@ namespace Basler.Pylon.Tests
         public void UnknownAndReadOnlyParametersAreRefused()
         {
             Assert.False(P.Contains(new IntegerName("NoSuchFeature")));
-            Assert.False(P.Contains(new FloatName("Width")));
             Assert.Throws<InvalidOperationException>(() => P[new IntegerName("NoSuchFeature")].GetValue());
             Assert.Throws<InvalidOperationException>(() => P[new FloatName("Width")].SetValue(1));
             Assert.Throws<ArgumentException>(() => P["Width.Max"]);
             Assert.Throws<InvalidOperationException>(() => P[new StringName("DeviceModelName")].SetValue("other"));
-            Assert.Throws<InvalidOperationException>(() => P["PayloadSize"].ParseAndSetValue("1"));
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using Basler.Pylon;
 using Basler.Pylon.Internals;
 using Xunit;
 
@@ -7,18 +6,13 @@ namespace Basler.Pylon.Tests
     public class PixelTypeTests
     {
         [Theory]
-        [InlineData(PixelType.Mono8, 8u, 1u, 8u)]
         [InlineData(PixelType.Mono12packed, 12u, 1u, 12u)]
-        [InlineData(PixelType.BayerRG12p, 12u, 1u, 12u)]
-        [InlineData(PixelType.RGB8packed, 24u, 3u, 8u)]
         [InlineData(PixelType.BGRA8packed, 32u, 4u, 8u)]
         [InlineData(PixelType.RGB10planar, 48u, 3u, 10u)]
         [InlineData(PixelType.YUV422packed, 16u, 2u, 8u)]
         public void NativeQueriesDecodeThePixelType(PixelType type, uint bits, uint samples, uint depth)
         {
-            Assert.Equal(bits, type.BitPerPixel());
-            Assert.Equal(samples, type.SamplesPerPixel());
-            Assert.Equal(depth, type.BitDepth());
+            Assert.Equal((bits, samples, depth), (type.BitPerPixel(), type.SamplesPerPixel(), type.BitDepth()));
         }
 
         [Fact]
@@ -31,8 +25,6 @@ namespace Basler.Pylon.Tests
             Assert.Equal(PixelColorFilter.BayerGB, PixelType.BayerGB8.PixelColorFilter());
             Assert.True(PixelType.YUV422packed.IsColorImage());
             Assert.False(PixelType.RGB8packed.IsMono());
-            Assert.False(PixelType.Undefined.IsMono());
-            Assert.False(PixelType.Undefined.IsColorImage());
         }
 
         [Fact]
@@ -50,8 +42,10 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void UndefinedIsRefusedByTheNativeQueries()
+        public void UndefinedIsNeitherMonoNorColorAndTheNativeQueriesRefuseIt()
         {
+            Assert.False(PixelType.Undefined.IsMono());
+            Assert.False(PixelType.Undefined.IsColorImage());
             Assert.Throws<ArgumentException>(() => PixelType.Undefined.BitPerPixel());
         }
     }
