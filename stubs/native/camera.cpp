@@ -88,10 +88,6 @@ static bool entryIs(NodeMap& m, const char* name, const char* symbol) {
     Node* e = n ? entryOf(n, n->intValue) : nullptr;
     return e && e->stringValue == symbol;
 }
-static int64_t nodeInt(NodeMap& m, const char* name, int64_t fallback) {
-    Node* n = m.find(name);
-    return n ? n->intValue : fallback;
-}
 
 struct InstantCam : Object {
     // Guards the state below. It is not held while managed configuration/image callbacks run or while
@@ -298,7 +294,6 @@ struct InstantCam : Object {
         setSignal(grabStopped, !grabbing);
     }
     void allocate(GrabData& d, uint64_t size) { // under m
-        d.bufferSize = size;
         if (!factory) {
             d.own.resize(size);
             d.buffer = d.own.data();
@@ -343,7 +338,11 @@ struct InstantCam : Object {
             if (!grabbing) return;
             dm = sim->deviceMap.get();
         }
-        bool triggered = entryIs(*dm, "TriggerMode", "On"), compress = compressionOn(*dm);
+        bool triggered, compress;
+        {
+            std::lock_guard<std::recursive_mutex> g(dm->lock);
+            triggered = entryIs(*dm, "TriggerMode", "On"), compress = compressionOn(*dm);
+        }
         Lock l(m);
         while (!triggered && more() && queue.size() < queueMax) queue.push_back(produce(compress));
         updateSignals();
@@ -382,12 +381,12 @@ struct InstantCam : Object {
         int64_t pt = enumValue(dm, "PixelFormat");
         uint32_t w = uint32_t(dm.getInt("Width")), h = uint32_t(dm.getInt("Height"));
         pixelStride(pt, w, 0); // fails for an unknown format
-        int64_t bound = strat == OneByOne ? nodeInt(*icMap, "MaxNumBuffer", 10) : strat == LatestImages ? nodeInt(*icMap, "OutputQueueSize", 10) : 1;
+        int64_t bound = strat == OneByOne ? icMap->getInt("MaxNumBuffer") : strat == LatestImages ? icMap->getInt("OutputQueueSize") : 1;
         {
             Lock l(m);
             grabbing = true, strategy = strat, maxImages = maxImg, produced = retrieved = 0, ++session;
             pixelType = pt, width = w, height = h;
-            offsetX = uint32_t(nodeInt(dm, "OffsetX", 0)), offsetY = uint32_t(nodeInt(dm, "OffsetY", 0));
+            offsetX = uint32_t(dm.getInt("OffsetX")), offsetY = uint32_t(dm.getInt("OffsetY"));
             queueMax = size_t(std::max<int64_t>(1, bound));
             queue.clear();
             updateSignals();
@@ -630,6 +629,7 @@ API void CInstantCamera_ExecuteSoftwareTrigger(void* self, void** ex) {
     guard(ex, [&] {
         NodeMap& dm = IC(self)->deviceMap();
         if (!IC(self)->isOpen()) fail(AccessException, "The camera is not open.");
+        std::lock_guard<std::recursive_mutex> g(dm.lock); // as ICommand_Execute: its hooks run under the map's lock
         execute(dm.get("TriggerSoftware"));
     });
 }
@@ -664,12 +664,12 @@ API BOOL CInstantCamera_IsUsb(void* self, void** ex) {
 }
 API BOOL CInstantCamera_IsCameraLink(void* self, void** ex) { return guard(ex, [&]() -> BOOL { return deviceClass(self) == "BaslerCameraLink"; }); }
 API BOOL CInstantCamera_IsCxp(void* self, void** ex) { return guard(ex, [&]() -> BOOL { return deviceClass(self) == "BaslerGTC/Basler/CXP"; }); }
-// C# owns the VersionInfo. The simulated cameras follow SFNC 2.0 unless their map says otherwise.
+// C# owns the VersionInfo; the numbers are the device map's DeviceSFNCVersion* nodes.
 API void* CInstantCamera_GetSfncVersion(void* self, void** ex) {
     return guard(ex, [&] {
         NodeMap& dm = IC(self)->deviceMap();
-        return VersionInfo__New_2(uint32_t(nodeInt(dm, "DeviceSFNCVersionMajor", 2)), uint32_t(nodeInt(dm, "DeviceSFNCVersionMinor", 0)),
-                                  uint32_t(nodeInt(dm, "DeviceSFNCVersionSubMinor", 0)));
+        return VersionInfo__New_2(uint32_t(dm.getInt("DeviceSFNCVersionMajor")), uint32_t(dm.getInt("DeviceSFNCVersionMinor")),
+                                  uint32_t(dm.getInt("DeviceSFNCVersionSubMinor")));
     });
 }
 API void* CInstantCamera_GetExtensionInterface(void* self, void** ex) { return guard(ex, [&] { return obj(&IC(self)->ext); }); }

@@ -84,7 +84,7 @@ struct GrabData {
     std::vector<uint8_t> own;
     uint8_t* buffer = nullptr;
     void* context = nullptr;
-    uint64_t bufferSize = 0, payloadSize = 0;
+    uint64_t payloadSize = 0;
     bool ok = true;
     std::string error;
     uint32_t errorCode = 0;

@@ -28,9 +28,12 @@ enum AccessMode { NI = 0, NA = 1, WO = 2, RO = 3, RW = 4 };
 
 struct Error : std::runtime_error {
     int type;
-    Error(int t, const std::string& m) : std::runtime_error(m), type(t) {}
+    std::string file; // where it was raised
+    int line;
+    Error(int t, const std::string& m, const std::string& f, int l) : std::runtime_error(m), type(t), file(f), line(l) {}
 };
-[[noreturn]] void fail(int type, const std::string& message);
+// Throws an Error that records the caller's file and line.
+[[noreturn]] void fail(int type, const std::string& message, const char* file = __builtin_FILE(), int line = __builtin_LINE());
 
 // The record that PInvoker.HandleExceptions reads and frees with ExceptionDetails__Free, and that
 // managed callbacks hand back (built by ExceptionDetailsPointerBuilder, freed by their destroy delegate).
@@ -40,7 +43,7 @@ struct ExceptionRecord {
     char* sourceFileName;
     int32_t sourceLine;
 };
-void* makeException(int type, const std::string& description);
+void* makeException(int type, const std::string& description, const std::string& file, int line);
 // Turns the record a managed callback wrote into an Error (after freeing it through destroy) and throws it.
 void rethrowManaged(void* record, void (*destroy)(void*));
 
@@ -50,9 +53,9 @@ template <class F> auto guard(void** ex, F f) -> decltype(f()) {
     try {
         return f();
     } catch (const Error& e) {
-        if (ex) *ex = makeException(e.type, e.what());
+        if (ex) *ex = makeException(e.type, e.what(), e.file, e.line);
     } catch (const std::exception& e) {
-        if (ex) *ex = makeException(GenericException, e.what());
+        if (ex) *ex = makeException(GenericException, e.what(), "", 0);
     }
     return decltype(f())();
 }
@@ -120,10 +123,6 @@ struct NodeMap : Object {
     // Helpers for the engine's own users (camera, grabbing, converter, writers).
     int64_t getInt(const std::string& name) const;
     void setInt(const std::string& name, int64_t v);
-    double getFloat(const std::string& name) const;
-    bool getBool(const std::string& name) const;
-    std::string getString(const std::string& name) const;   // string nodes, and enum's current symbol
-    void setString(const std::string& name, const std::string& v);
     Node* addInt(const std::string& name, int64_t v, int64_t min, int64_t max, int64_t inc = 1);
     Node* addFloat(const std::string& name, double v, double min, double max);
     Node* addEnum(const std::string& name, const std::vector<std::pair<std::string, int64_t>>& entries, int64_t v);
@@ -141,8 +140,7 @@ struct SimCamera {
     std::function<void()> onRemoved; // set by the instant camera that uses it
 };
 std::vector<SimCamera*> simCameras();                     // all simulated cameras
-SimCamera* findCamera(const std::string& fullName);
-std::unique_ptr<NodeMap> makeDeviceNodeMap(SimCamera* cam); // nodemap.cpp builds the device's features
+std::unique_ptr<NodeMap> makeDeviceNodeMap(SimCamera* cam); // nodes.cpp builds the device's features
 std::unique_ptr<NodeMap> makeSmallNodeMap(const std::string& kind); // "TL", "StreamGrabber", "EventGrabber", "InstantCamera", "Interface", "Converter", "VideoWriter"
 
 // Pixel type arithmetic decoded from the PixelType value (pixel.cpp; layout in src/Native.cs).

@@ -2,31 +2,30 @@
 // Core: error records, owned strings and arrays, info property bags, versions, library
 // init/terminate, value correction and the pixel-type exports.
 #include "common.h"
-#include <cmath>
+#include <algorithm>
 #include <cstdio>
 
 #ifndef STUB_VERSION
 #error "STUB_VERSION must be defined (make VERSION=a.b.c.d)"
 #endif
 
-void fail(int type, const std::string& message) { throw Error(type, message); }
+void fail(int type, const std::string& message, const char* file, int line) { throw Error(type, message, file, line); }
 
-void* makeException(int type, const std::string& description) {
+void* makeException(int type, const std::string& description, const std::string& file, int line) {
     auto* r = static_cast<ExceptionRecord*>(malloc(sizeof(ExceptionRecord)));
     r->type = type;
     r->description = strdup(description.c_str());
-    r->sourceFileName = strdup("core.cpp");
-    r->sourceLine = __LINE__;
+    r->sourceFileName = strdup(file.c_str());
+    r->sourceLine = line;
     return r;
 }
 
 void rethrowManaged(void* record, void (*destroy)(void*)) {
     if (!record) return;
     auto* r = static_cast<ExceptionRecord*>(record);
-    int type = r->type;
-    std::string text = r->description ? r->description : "";
+    Error e(r->type, r->description ? r->description : "", r->sourceFileName ? r->sourceFileName : "", r->sourceLine);
     if (destroy) destroy(record);
-    fail(type, text);
+    throw e;
 }
 
 char* dupString(const std::string& s) { return strdup(s.c_str()); }
@@ -113,7 +112,6 @@ API void VersionInfo__Free(void* self) { delete static_cast<Object*>(self); }
 // Library lifetime and settings.
 static std::mutex globalLock;
 static int initCount = 0;
-static std::map<int32_t, std::vector<uint8_t>> properties; // Global_SetProperty values by id
 
 API void Global_PylonInitialize(void** ex) {
     guard(ex, [&] { std::lock_guard<std::mutex> l(globalLock); ++initCount; });
@@ -141,12 +139,10 @@ API void* Global_GetVersionString(uint32_t major, uint32_t minor, uint32_t submi
                          std::to_string(build));
     });
 }
+// No transport layer here takes GenTL properties: the data are checked and dropped.
 API void Global_SetProperty(int32_t propertyId, void* pData, int64_t size, void** ex) {
     guard(ex, [&] {
         if (size < 0 || (size > 0 && !pData)) fail(InvalidArgumentException, "invalid property data");
-        auto* b = static_cast<uint8_t*>(pData);
-        std::lock_guard<std::mutex> l(globalLock);
-        properties[propertyId] = std::vector<uint8_t>(b, b + size);
     });
 }
 
@@ -154,19 +150,17 @@ API void Global_SetProperty(int32_t propertyId, void* pData, int64_t size, void*
 API int64_t Global_CorrectIntValue(int64_t min, int64_t max, int64_t inc, int64_t value, int32_t correction, void** ex) {
     return guard(ex, [&]() -> int64_t {
         if (inc <= 0 || min > max || correction < 0 || correction > 3) fail(InvalidArgumentException, "invalid min, max, increment or correction");
-        int64_t top = min + (max - min) / inc * inc; // largest value on the grid
+        // Offsets from min, unsigned so that no span of int64 overflows.
+        uint64_t u = uint64_t(inc), off = uint64_t(value) - uint64_t(min), top = (uint64_t(max) - uint64_t(min)) / u * u;
         if (correction == 0) {
-            if (value < min || value > max || (value - min) % inc != 0)
+            if (value < min || value > max || off % u != 0)
                 fail(OutOfRangeException, "value " + std::to_string(value) + " is out of range or not on the increment");
             return value;
         }
         if (value <= min) return min;
-        if (value >= top) return top;
-        int64_t down = min + (value - min) / inc * inc;
-        if (down == value || correction == 2) return down;
-        int64_t up = down + inc;
-        if (correction == 1) return up;
-        return value - down < up - value ? down : up;
+        uint64_t down = std::min(off, top) / u * u, up = down + u;
+        if (down == off || off >= top || correction == 2) return int64_t(uint64_t(min) + down);
+        return int64_t(uint64_t(min) + (correction == 1 || up - off <= off - down ? up : down));
     });
 }
 API double Global_CorrectDoubleValue(double min, double max, double value, void** ex) {

@@ -149,7 +149,7 @@ API void DataContainerFactory_CreateFromFile(const char* fileName, void* context
         auto d = std::make_shared<GrabData>();
         auto parts = loadContainer(fileName, d->own);
         d->buffer = d->own.empty() ? nullptr : d->own.data();
-        d->bufferSize = d->payloadSize = d->own.size();
+        d->payloadSize = d->own.size();
         d->context = context;
         if (parts.empty()) d->payloadType = PayloadUndefined;
         else {

@@ -2,6 +2,7 @@
 // Transport layers, interfaces, info objects and devices over a table of simulated cameras.
 // Nothing is ever contacted: the GigE addresses are documentation examples and stay in memory.
 #include "devices.h"
+#include "nodemap.h"
 #include <set>
 
 namespace {
@@ -204,11 +205,6 @@ BOOL issueAction(void* self, uint32_t deviceKey, uint32_t groupKey, uint32_t gro
 } // namespace
 
 std::vector<SimCamera*> simCameras() { return table().listed; }
-SimCamera* findCamera(const std::string& fullName) {
-    for (SimCamera* c : table().listed)
-        if (c->info.get("FullName") == fullName) return c;
-    return nullptr;
-}
 
 SimCamera* deviceCamera(void* device) { return D(device)->cam; }
 NodeMap* deviceTlMap(void* device) {
@@ -391,7 +387,9 @@ API BOOL IGigETransportLayer_BroadcastIpConfiguration(void* self, const char* ma
         SimCamera* c = byMac(mac);
         if (!c) return 0;
         setIp(c, ip, mask, gateway);
-        c->info.set("UserDefinedName", userDefinedName);
+        Node* id = c->deviceMap->get("DeviceUserID"); // its hook sets the info's UserDefinedName
+        std::lock_guard<std::recursive_mutex> l(c->deviceMap->lock);
+        writeString(id, std::string(userDefinedName).substr(0, size_t(id->maxLength)));
         if (enablePersistentIp) table().persistentIp[c] = {ip, mask, gateway};
         return 1;
     });

@@ -143,8 +143,7 @@ API BOOL IImage_GetStride(void* self, int64_t* stride, void** ex) {
 }
 
 // ---- CImageFormatConverter (owned by the managed wrapper; its node map is lent)
-// Output pixel type: the node map's OutputPixelFormat. Optional nodes, read when the map has them:
-// OutputPaddingX (integer) and OutputOrientation ("TopDown", "BottomUp", otherwise unchanged).
+// Output: the node map's OutputPixelFormat and OutputOrientation (entry values = ImageOrientation), no padding.
 namespace {
 struct Converter : Object {
     std::unique_ptr<NodeMap> map = makeSmallNodeMap("Converter");
@@ -154,12 +153,7 @@ struct Converter : Object {
         if (!convBytes(out())) fail(InvalidArgumentException, "output pixel type not supported by the converter");
         return out();
     }
-    uint64_t outPad() { return map->find("OutputPaddingX") ? uint64_t(map->getInt("OutputPaddingX")) : 0; }
-    int32_t outOrientation(int32_t src) {
-        if (!map->find("OutputOrientation")) return src;
-        std::string s = map->getString("OutputOrientation");
-        return s == "TopDown" ? TopDown : s == "BottomUp" ? BottomUp : src;
-    }
+    int32_t outOrientation() { return int32_t(map->getInt("OutputOrientation")); }
 };
 }
 
@@ -183,14 +177,14 @@ API uint8_t CImageFormatConverter_ImageHasDestinationFormat_2(void* self, int64_
     return guard(ex, [&] {
         auto* c = as<Converter>(self);
         checkOrientation(srcOrientation);
-        return uint8_t(src == c->out() && srcPad == c->outPad() && c->outOrientation(srcOrientation) == srcOrientation);
+        return uint8_t(src == c->out() && srcPad == 0 && c->outOrientation() == srcOrientation);
     });
 }
 API uint64_t CImageFormatConverter_GetBufferSizeForConversion_2(void* self, int64_t src, uint32_t w, uint32_t h, void** ex) {
     return guard(ex, [&] {
         auto* c = as<Converter>(self);
         checkInput(src);
-        return (uint64_t(w) * convBytes(c->target()) + c->outPad()) * h;
+        return uint64_t(w) * convBytes(c->target()) * h;
     });
 }
 API void CImageFormatConverter_Convert_4(void* self, void* dst, uint64_t dstSize, void* src, uint64_t srcSize, int64_t srcType,
@@ -199,9 +193,8 @@ API void CImageFormatConverter_Convert_4(void* self, void* dst, uint64_t dstSize
         auto* c = as<Converter>(self);
         ImageFrame f = checkedFrame({static_cast<uint8_t*>(src), srcSize, srcType, w, h, srcPad, srcOrientation});
         int64_t out = c->target();
-        uint64_t pad = c->outPad();
-        if (!dst || dstSize < (uint64_t(w) * convBytes(out) + pad) * h) fail(InvalidArgumentException, "destination buffer too small");
-        convertPixels(static_cast<uint8_t*>(dst), out, pad, c->outOrientation(srcOrientation), f.data, srcType, srcPad, srcOrientation, w, h);
+        if (!dst || dstSize < uint64_t(w) * convBytes(out) * h) fail(InvalidArgumentException, "destination buffer too small");
+        convertPixels(static_cast<uint8_t*>(dst), out, 0, c->outOrientation(), f.data, srcType, srcPad, srcOrientation, w, h);
     });
 }
 API uint8_t CImageFormatConverter_IsSupportedInputFormat(int64_t t, void** ex) { return guard(ex, [&] { return uint8_t(convBytes(t) != 0); }); }

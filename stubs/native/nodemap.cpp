@@ -36,19 +36,6 @@ void NodeMap::setInt(const std::string& name, int64_t v) {
     Node* n = get(name);
     n->kind == KEnumeration ? writeEnum(n, v) : n->kind == KBoolean ? writeBool(n, v) : writeInt(n, v);
 }
-double NodeMap::getFloat(const std::string& name) const {
-    Node* n = get(name);
-    return n->kind == KFloat ? n->floatValue : double(n->intValue);
-}
-bool NodeMap::getBool(const std::string& name) const { return get(name)->boolValue; }
-std::string NodeMap::getString(const std::string& name) const {
-    Node* n = get(name);
-    return n->kind == KString ? n->stringValue : valueToString(n);
-}
-void NodeMap::setString(const std::string& name, const std::string& v) {
-    std::lock_guard<std::recursive_mutex> g(lock);
-    valueFromString(get(name), v);
-}
 Node* NodeMap::addInt(const std::string& name, int64_t v, int64_t min, int64_t max, int64_t inc) {
     Node* n = add(KInteger, name);
     n->intValue = v, n->intMin = min, n->intMax = max, n->intInc = inc;

@@ -6,7 +6,6 @@
 #include <cerrno>
 #include <climits>
 #include <cfloat>
-#include <cstdio>
 #include <fstream>
 #include <sstream>
 
@@ -22,6 +21,8 @@ std::unique_ptr<NodeMap> makeDeviceNodeMap(SimCamera* cam) {
     const DeviceInfo& info = cam->info;
     for (auto name : {"VendorName", "ModelName", "SerialNumber"})
         m->addString(std::string("Device") + name, info.get(name), 64)->access = RO;
+    for (auto v : {std::make_pair("Major", 2), {"Minor", 0}, {"SubMinor", 0}}) // the SFNC version the features follow
+        m->addInt(std::string("DeviceSFNCVersion") + v.first, v.second, 0, 255)->access = RO;
     m->addString("DeviceUserID", info.get("UserDefinedName").substr(0, 16), 16)->onChange.push_back([cam](Node* n) {
         cam->info.set("UserDefinedName", n->stringValue);
     });
@@ -60,16 +61,14 @@ std::unique_ptr<NodeMap> makeDeviceNodeMap(SimCamera* cam) {
     };
     update(nullptr);
     for (Node* n : {width, height, format}) n->onChange.push_back(update);
-    unsigned a, b, c, d;
-    if (info.get("DeviceClass") == "BaslerGigE" && sscanf(info.get("IpAddress").c_str(), "%u.%u.%u.%u", &a, &b, &c, &d) == 4)
-        m->addInt("GevCurrentIPAddress", int64_t(a) << 24 | b << 16 | c << 8 | d, 0, 0xFFFFFFFF)->access = RO;
 
-    addCategory(*m, "DeviceControl", {"DeviceVendorName", "DeviceModelName", "DeviceSerialNumber", "DeviceUserID", "DeviceReset", "TestRegister"});
+    addCategory(*m, "DeviceControl", {"DeviceVendorName", "DeviceModelName", "DeviceSerialNumber", "DeviceSFNCVersionMajor",
+                                      "DeviceSFNCVersionMinor", "DeviceSFNCVersionSubMinor", "DeviceUserID", "DeviceReset", "TestRegister"});
     addCategory(*m, "ImageFormatControl", {"Width", "Height", "OffsetX", "OffsetY", "PixelFormat", "ReverseX"});
     addCategory(*m, "AnalogControl", {"Gain"});
     addCategory(*m, "AcquisitionControl", {"TriggerSelector", "TriggerMode", "TriggerSource", "TriggerSoftware", "ExposureTime", "AcquisitionFrameRate"});
     addCategory(*m, "ActionControl", {"ActionDeviceKey", "ActionGroupKey", "ActionGroupMask"});
-    addCategory(*m, "TransportLayerControl", {"PayloadSize", "GevCurrentIPAddress"});
+    addCategory(*m, "TransportLayerControl", {"PayloadSize"});
     addCategory(*m, "Root", {"DeviceControl", "ImageFormatControl", "AnalogControl", "AcquisitionControl", "ActionControl", "TransportLayerControl"});
     return m;
 }

@@ -165,9 +165,7 @@ API uint8_t CAviWriter_CanAddWithoutConversion_2(void* self, void* image, void**
 API uint64_t CAviWriter_GetCountOfAddedImages(void* self, void** ex) { return guard(ex, [&] { return as<AviWriter>(self)->count; }); }
 API uint64_t CAviWriter_GetImageDataBytesWritten(void* self, void** ex) { return guard(ex, [&] { return as<AviWriter>(self)->bytes; }); }
 
-// ---- CVideoWriter (owned by the managed wrapper; its node map is lent). Open and Add set the
-// counts of frames and frame bytes written into the map's ImageCount and BytesWritten nodes,
-// where the map has them.
+// ---- CVideoWriter (owned by the managed wrapper; its node map is lent).
 namespace {
 struct VideoWriter : Object {
     std::unique_ptr<NodeMap> map = makeSmallNodeMap("VideoWriter");
@@ -175,10 +173,7 @@ struct VideoWriter : Object {
     uint32_t width = 0, height = 0, quality = 0;
     int64_t pixelType = px::Undefined;
     double fps = 0;
-    uint64_t count = 0, bytes = 0;
-    void mirror(const char* name, uint64_t v) {
-        if (Node* n = map->find(name)) n->intValue = int64_t(v);
-    }
+    uint64_t count = 0;
     void close() {
         if (!fp) return;
         FILE* f = fp;
@@ -196,9 +191,6 @@ struct VideoWriter : Object {
         convertPixels(b.data(), pixelType, 0, TopDown, f.data, f.pixelType, f.paddingX, f.orientation, width, height);
         writeAll(fp, b);
         ++count;
-        bytes += b.size();
-        mirror("ImageCount", count);
-        mirror("BytesWritten", bytes);
     }
 };
 }
@@ -234,9 +226,7 @@ API void CVideoWriter_Open(void* self, const char* filename, void** ex) {
         uint64_t zero = 0;
         put(b, &zero, 8);
         w->fp = fp;
-        w->count = w->bytes = 0;
-        w->mirror("ImageCount", 0);
-        w->mirror("BytesWritten", 0);
+        w->count = 0;
         writeAll(fp, b);
     });
 }
