@@ -277,11 +277,11 @@ API void CImagePersistence_Load(const char* filename, void* image, void** ex) {
         fclose(fp);
         if (b.size() < 54 || b[0] != 'B' || b[1] != 'M' || get32(&b[14]) < 40) fail(InvalidArgumentException, "not a BMP file");
         int32_t w = int32_t(get32(&b[18])), hs = int32_t(get32(&b[22]));
-        uint32_t bits = b[28] | b[29] << 8, h = uint32_t(hs < 0 ? -hs : hs), offset = get32(&b[10]);
+        uint32_t bits = b[28] | b[29] << 8, h = hs < 0 ? 0u - uint32_t(hs) : uint32_t(hs), offset = get32(&b[10]);
         if (get32(&b[30]) != 0 || w <= 0 || h == 0 || (bits != 8 && bits != 24 && bits != 32))
             fail(InvalidArgumentException, "unsupported BMP layout");
         uint64_t stride = (uint64_t(w) * bits + 31) / 32 * 4;
-        if (offset + stride * h > b.size() || 14 + get32(&b[14]) > offset) fail(InvalidArgumentException, "truncated BMP file");
+        if (offset > b.size() || h > (b.size() - offset) / stride || 14 + get32(&b[14]) > offset) fail(InvalidArgumentException, "truncated BMP file");
         const uint8_t* pal = &b[14 + get32(&b[14])];
         uint32_t colours = bits == 8 ? (get32(&b[46]) ? get32(&b[46]) : 256) : 0;
         if (colours > 256 || pal + 4 * colours > &b[0] + offset) fail(InvalidArgumentException, "bad BMP palette");

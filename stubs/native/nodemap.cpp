@@ -2,6 +2,7 @@
 // Node-map engine: node values with access modes and limits, enumerations, selectors,
 // categories, registers and ports, change callbacks, and the node/node-map exports.
 #include "nodemap.h"
+#include <algorithm>
 #include <cerrno>
 #include <cstdio>
 #include <set>
@@ -141,7 +142,7 @@ void execute(Node* n) {
 }
 
 static void bytesAt(Node* n, int64_t address, int64_t length) {
-    if (address < 0 || length < 0 || address + length > int64_t(n->bytes.size()))
+    if (address < 0 || length < 0 || address > int64_t(n->bytes.size()) || length > int64_t(n->bytes.size()) - address)
         fail(OutOfRangeException, n->name + ": access outside the " + std::to_string(n->bytes.size()) + " bytes");
 }
 static void readBytes(Node* n, void* buffer, int64_t address, int64_t length) {
@@ -407,8 +408,8 @@ API void IInteger_GetListOfValidValues(void* self, void** items, uint64_t* count
 }
 API int32_t IInteger_GetRepresentation(void* self, void** ex) { return guard(ex, [&] { NODE(KInteger); return 3; }); } // PureNumber
 API void* IInteger_GetUnit(void* self, void** ex) { return guard(ex, [&]() -> void* { NODE(KInteger); return dupString(n->unit); }); }
-API void IInteger_ImposeMin(void* self, int64_t v, void** ex) { guard(ex, [&] { NODE(KInteger); n->intMin = v; }); }
-API void IInteger_ImposeMax(void* self, int64_t v, void** ex) { guard(ex, [&] { NODE(KInteger); n->intMax = v; }); }
+API void IInteger_ImposeMin(void* self, int64_t v, void** ex) { guard(ex, [&] { NODE(KInteger); n->intMin = std::max(n->intMin, v); }); }
+API void IInteger_ImposeMax(void* self, int64_t v, void** ex) { guard(ex, [&] { NODE(KInteger); n->intMax = std::min(n->intMax, v); }); }
 
 // IFloat
 API void IFloat_SetValue(void* self, double v, BOOL, void** ex) { guard(ex, [&] { NODE(KFloat); checkWritable(n); writeFloat(n, v); }); }
@@ -425,8 +426,8 @@ API int32_t IFloat_GetRepresentation(void* self, void** ex) { return guard(ex, [
 API void* IFloat_GetUnit(void* self, void** ex) { return guard(ex, [&]() -> void* { NODE(KFloat); return dupString(n->unit); }); }
 API int32_t IFloat_GetDisplayNotation(void* self, void** ex) { return guard(ex, [&] { NODE(KFloat); return 0; }); } // Automatic
 API int64_t IFloat_GetDisplayPrecision(void* self, void** ex) { return guard(ex, [&] { NODE(KFloat); return int64_t(6); }); }
-API void IFloat_ImposeMin(void* self, double v, void** ex) { guard(ex, [&] { NODE(KFloat); n->floatMin = v; }); }
-API void IFloat_ImposeMax(void* self, double v, void** ex) { guard(ex, [&] { NODE(KFloat); n->floatMax = v; }); }
+API void IFloat_ImposeMin(void* self, double v, void** ex) { guard(ex, [&] { NODE(KFloat); n->floatMin = std::max(n->floatMin, v); }); }
+API void IFloat_ImposeMax(void* self, double v, void** ex) { guard(ex, [&] { NODE(KFloat); n->floatMax = std::min(n->floatMax, v); }); }
 
 // IEnumeration, IEnumEntry
 API void IEnumeration_GetSymbolics(void* self, void** symbolics, uint64_t* count, void** ex) {
