@@ -1,4 +1,4 @@
-// Stand-in for the native camera runtime (libBasler.Pylon.ExternC.so), which cannot be had here.
+// Stand-in for the native camera runtime, which cannot be had here.
 // Core: error records, owned strings and arrays, info property bags, versions, library
 // init/terminate, value correction and the pixel-type exports.
 #include "common.h"

@@ -1,4 +1,4 @@
-// Stand-in for the native camera runtime (libBasler.Pylon.ExternC.so), which cannot be had here.
+// Stand-in for the native camera runtime, which cannot be had here.
 // Images: CPylonImage (IImage, IReusableImage), the pixel format converter, BMP save/load with
 // its options, and the image window. There is no screen here: image windows are a table keyed by
 // window index that keeps each window's shown state and the last displayed image's description.

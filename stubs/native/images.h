@@ -1,4 +1,4 @@
-// Stand-in for the native camera runtime (libBasler.Pylon.ExternC.so), which cannot be had here.
+// Stand-in for the native camera runtime, which cannot be had here.
 // Images: the image object, pixel conversion between a few 8-bit formats, shared by images.cpp
 // (image, converter, BMP persistence, image window) and writers.cpp (AVI and video writers).
 #pragma once

@@ -1,4 +1,4 @@
-// Stand-in for the native camera runtime (libBasler.Pylon.ExternC.so), which cannot be had here.
+// Stand-in for the native camera runtime, which cannot be had here.
 // Pixel-type arithmetic decoded from the PixelType value: bits 16-22 bit count, bit 24 mono (also
 // Bayer), bit 25 color, bit 31 custom, id in bits 0-15 (layout of src/Native.cs).
 #include "common.h"

@@ -1,4 +1,4 @@
-// Stand-in for the native camera runtime (libBasler.Pylon.ExternC.so), which cannot be had here.
+// Stand-in for the native camera runtime, which cannot be had here.
 // Writers: an uncompressed AVI writer, and a video writer. No video codec can be had here, so the
 // video writer stores its frames in a plain container file:
 //   "RAWVIDEO" magic, uint32 width, uint32 height, int64 pixel type, double fps, uint32 quality,
