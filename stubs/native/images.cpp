@@ -1,4 +1,4 @@
-// Stand-in for the native camera runtime (libBasler.Pylon.ExternC.so), which cannot be had here.
+// Stand-in for the native camera runtime, which cannot be had here.
 // Images: CPylonImage (IImage, IReusableImage), the pixel format converter, BMP save/load with
 // its options, and the image window. There is no screen here: image windows are a table keyed by
 // window index that keeps each window's shown state and the last displayed image's description.
@@ -143,8 +143,7 @@ API BOOL IImage_GetStride(void* self, int64_t* stride, void** ex) {
 }
 
 // ---- CImageFormatConverter (owned by the managed wrapper; its node map is lent)
-// Output pixel type: the node map's OutputPixelFormat. Optional nodes, read when the map has them:
-// OutputPaddingX (integer) and OutputOrientation ("TopDown", "BottomUp", otherwise unchanged).
+// Output: the node map's OutputPixelFormat and OutputOrientation (entry values = ImageOrientation), no padding.
 namespace {
 struct Converter : Object {
     std::unique_ptr<NodeMap> map = makeSmallNodeMap("Converter");
@@ -154,12 +153,7 @@ struct Converter : Object {
         if (!convBytes(out())) fail(InvalidArgumentException, "output pixel type not supported by the converter");
         return out();
     }
-    uint64_t outPad() { return map->find("OutputPaddingX") ? uint64_t(map->getInt("OutputPaddingX")) : 0; }
-    int32_t outOrientation(int32_t src) {
-        if (!map->find("OutputOrientation")) return src;
-        std::string s = map->getString("OutputOrientation");
-        return s == "TopDown" ? TopDown : s == "BottomUp" ? BottomUp : src;
-    }
+    int32_t outOrientation() { return int32_t(map->getInt("OutputOrientation")); }
 };
 }
 
@@ -183,14 +177,14 @@ API uint8_t CImageFormatConverter_ImageHasDestinationFormat_2(void* self, int64_
     return guard(ex, [&] {
         auto* c = as<Converter>(self);
         checkOrientation(srcOrientation);
-        return uint8_t(src == c->out() && srcPad == c->outPad() && c->outOrientation(srcOrientation) == srcOrientation);
+        return uint8_t(src == c->out() && srcPad == 0 && c->outOrientation() == srcOrientation);
     });
 }
 API uint64_t CImageFormatConverter_GetBufferSizeForConversion_2(void* self, int64_t src, uint32_t w, uint32_t h, void** ex) {
     return guard(ex, [&] {
         auto* c = as<Converter>(self);
         checkInput(src);
-        return (uint64_t(w) * convBytes(c->target()) + c->outPad()) * h;
+        return uint64_t(w) * convBytes(c->target()) * h;
     });
 }
 API void CImageFormatConverter_Convert_4(void* self, void* dst, uint64_t dstSize, void* src, uint64_t srcSize, int64_t srcType,
@@ -199,9 +193,8 @@ API void CImageFormatConverter_Convert_4(void* self, void* dst, uint64_t dstSize
         auto* c = as<Converter>(self);
         ImageFrame f = checkedFrame({static_cast<uint8_t*>(src), srcSize, srcType, w, h, srcPad, srcOrientation});
         int64_t out = c->target();
-        uint64_t pad = c->outPad();
-        if (!dst || dstSize < (uint64_t(w) * convBytes(out) + pad) * h) fail(InvalidArgumentException, "destination buffer too small");
-        convertPixels(static_cast<uint8_t*>(dst), out, pad, c->outOrientation(srcOrientation), f.data, srcType, srcPad, srcOrientation, w, h);
+        if (!dst || dstSize < uint64_t(w) * convBytes(out) * h) fail(InvalidArgumentException, "destination buffer too small");
+        convertPixels(static_cast<uint8_t*>(dst), out, 0, c->outOrientation(), f.data, srcType, srcPad, srcOrientation, w, h);
     });
 }
 API uint8_t CImageFormatConverter_IsSupportedInputFormat(int64_t t, void** ex) { return guard(ex, [&] { return uint8_t(convBytes(t) != 0); }); }
@@ -284,11 +277,11 @@ API void CImagePersistence_Load(const char* filename, void* image, void** ex) {
         fclose(fp);
         if (b.size() < 54 || b[0] != 'B' || b[1] != 'M' || get32(&b[14]) < 40) fail(InvalidArgumentException, "not a BMP file");
         int32_t w = int32_t(get32(&b[18])), hs = int32_t(get32(&b[22]));
-        uint32_t bits = b[28] | b[29] << 8, h = uint32_t(hs < 0 ? -hs : hs), offset = get32(&b[10]);
+        uint32_t bits = b[28] | b[29] << 8, h = hs < 0 ? 0u - uint32_t(hs) : uint32_t(hs), offset = get32(&b[10]);
         if (get32(&b[30]) != 0 || w <= 0 || h == 0 || (bits != 8 && bits != 24 && bits != 32))
             fail(InvalidArgumentException, "unsupported BMP layout");
         uint64_t stride = (uint64_t(w) * bits + 31) / 32 * 4;
-        if (offset + stride * h > b.size() || 14 + get32(&b[14]) > offset) fail(InvalidArgumentException, "truncated BMP file");
+        if (offset > b.size() || h > (b.size() - offset) / stride || 14 + get32(&b[14]) > offset) fail(InvalidArgumentException, "truncated BMP file");
         const uint8_t* pal = &b[14 + get32(&b[14])];
         uint32_t colours = bits == 8 ? (get32(&b[46]) ? get32(&b[46]) : 256) : 0;
         if (colours > 256 || pal + 4 * colours > &b[0] + offset) fail(InvalidArgumentException, "bad BMP palette");
