@@ -3,7 +3,7 @@ using Basler.Pylon.Internals.Native;
 
 namespace Basler.Pylon
 {
-    internal class ImageAdapter
+    internal class ImageAdapter : IDisposable
     {
         private readonly ScopedBufferFixation _fixation;
 
@@ -39,6 +39,15 @@ namespace Basler.Pylon
                     image.Orientation
                   );
             }
+        }
+
+        /// <summary>
+        /// Releases the native image, then unpins the buffer.
+        /// </summary>
+        public void Dispose()
+        {
+            _pylonImage.Dispose();
+            _fixation?.Dispose();
         }
     }
 }

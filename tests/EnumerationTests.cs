@@ -41,6 +41,20 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
+        public void InfosAreSubsetsWhenTheyHoldEveryPropertyOfTheOther()
+        {
+            using var usb = new DeviceInfo().SetDeviceClass("BaslerUsb").SetSerialNumber("22000001");
+            using var sameSerial = new DeviceInfo().SetSerialNumber("22000001");
+            using var otherSerial = new DeviceInfo().SetSerialNumber("21000001");
+            Assert.True(usb.IsSubset(sameSerial));
+            Assert.False(usb.IsSubset(otherSerial));
+            using TlInfo gige = new TlInfo(), empty = new TlInfo();
+            gige.SetPropertyValue("DeviceClass", "BaslerGigE");
+            Assert.True(gige.IsSubset(empty));
+            Assert.False(empty.IsSubset(gige));
+        }
+
+        [Fact]
         public void TransportLayersAndTheirInterfacesAreListed()
         {
             var factory = new TlFactory();

@@ -60,9 +60,22 @@ namespace Basler.Pylon.Tests
             using var image = camera.GrabOne(1000);
             ImagePersistence.Save(ImageFileFormat.Bmp, path, image);
             var loaded = ImagePersistence.Load(path);
-            File.Delete(path);
             Assert.Equal((PixelType.Mono8, image.Width, image.Height, ImageOrientation.TopDown), (loaded.PixelTypeValue, loaded.Width, loaded.Height, loaded.Orientation));
             Assert.Equal((byte[])image.PixelData, (byte[])loaded.PixelData);
+
+            // Saving leaves the image's buffer unpinned: once the image is dropped, it is collected.
+            var pixels = LoadedAndSavedAgain(path);
+            GC.Collect();
+            Assert.False(pixels.IsAlive);
+            File.Delete(path);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference LoadedAndSavedAgain(string path)
+        {
+            var image = ImagePersistence.Load(path);
+            ImagePersistence.Save(ImageFileFormat.Bmp, path, image);
+            return new WeakReference(image.PixelData);
         }
 
         [Fact]

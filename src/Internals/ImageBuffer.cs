@@ -41,20 +41,12 @@ namespace Basler.Pylon.Internals
 
         /// <summary>
         /// Runs use with image laid over a native image through ImageAdapter (an invalid or null image
-        /// leaves it empty); the image's buffer stays pinned at least until use returns.
+        /// leaves it empty); the image's buffer stays pinned until use returns.
         /// </summary>
         public static T OnNative<T>(IImage image, string exceptionSource, Func<PylonImage, T> use)
         {
-            var adapter = new ImageAdapter(image, exceptionSource, nameof(image));
-            try
-            {
-                return use(adapter._pylonImage);
-            }
-            finally
-            {
-                adapter._pylonImage.Dispose();
-                GC.KeepAlive(adapter);
-            }
+            using var adapter = new ImageAdapter(image, exceptionSource, nameof(image));
+            return use(adapter._pylonImage);
         }
 
         public static void OnNative(IImage image, string exceptionSource, Action<PylonImage> use)

@@ -46,7 +46,7 @@ namespace Basler.Pylon.Internals
                         // On failure the count is left unchanged, so a later Init retries
                         // initialization.
                         Debug.Assert(false, $"PylonInitialized failed!!! {e.Message}");
-                        return ret;
+                        throw;
                     }
                 }
 
@@ -121,7 +121,6 @@ namespace Basler.Pylon.Internals
                     }
                     catch {
                         Debug.Assert(false, "PylonTerminate failed!!!");
-                        _refCount++; // Rollback if termination fails
                     }
                 }
             }

@@ -20,7 +20,7 @@ namespace Basler.Pylon.Internals.Enums
         public static T? ToEnum<T>(this string name) where T : struct, Enum
         {
             if (Enum.TryParse(typeof(T), name, true, out var value))
-                return name.Equals(GetUndefinedValue<T>()) ? null : (T?) value;
+                return value.ToString()!.Equals(GetUndefinedValue<T>()) ? null : (T?) value;
 
             return null;
         }

@@ -29,9 +29,8 @@ namespace Basler.Pylon.Internals.Exceptions
                     return AddDetails(new InvalidOperationException(details.Description), details);
                 case ExceptionType.OutOfRangeException:
                     // The single-string constructor of ArgumentOutOfRangeException takes a
-                    // parameter name, so the description ends up as ParamName and the message is
-                    // the default one.
-                    return AddDetails(new ArgumentOutOfRangeException(details.Description), details);
+                    // parameter name, so the description is passed as the message.
+                    return AddDetails(new ArgumentOutOfRangeException(null, details.Description), details);
                 case ExceptionType.PropertyException:
                     return AddDetails(new Exception(details.Description), details);
                 case ExceptionType.RuntimeException:

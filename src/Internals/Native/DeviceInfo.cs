@@ -42,7 +42,7 @@ namespace Basler.Pylon.Internals.Native
     private static extern void CDeviceInfo_SetPropertyValue(IntPtr self, [MarshalAs(UnmanagedType.LPUTF8Str)] string Name, [MarshalAs(UnmanagedType.LPUTF8Str)] string Value, out IntPtr exception); // SetPropertyValue
 
     [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
-    private static extern bool CDeviceInfo_IsSubset(IntPtr self, IProperties Subset, out IntPtr exception); // IsSubset
+    private static extern bool CDeviceInfo_IsSubset(IntPtr self, IntPtr Subset, out IntPtr exception); // IsSubset
 
     [DllImport("Basler.Pylon.ExternC", CallingConvention =CallingConvention.Cdecl)]
     private static extern void CDeviceInfo__Free(IntPtr self); // destruct
@@ -144,7 +144,7 @@ namespace Basler.Pylon.Internals.Native
     // IsSubset
     public override bool IsSubset(IProperties subset)
     {
-      bool retVal = CDeviceInfo_IsSubset(NativeObject, subset, out var exception);
+      bool retVal = CDeviceInfo_IsSubset(NativeObject, (subset as InfoBase)!.NativeObject, out var exception);
       PInvoker.HandleExceptions(exception, null);
       return retVal;
     }

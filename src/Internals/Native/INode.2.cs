@@ -98,7 +98,7 @@ internal interface INode : System.IDisposable
         /// The base is built with a zero pointer and the setter fills it in afterwards, because the
         /// cast needs this level's pointer first.
         /// </summary>
-        internal Wrapper(IntPtr nativeObject, bool shouldManageNativeMemory = true) : base(IntPtr.Zero, shouldManageNativeMemory)
+        internal Wrapper(IntPtr nativeObject, bool shouldManageNativeMemory = false) : base(IntPtr.Zero, shouldManageNativeMemory)
         {
             NativeObject = nativeObject;
         }

@@ -130,16 +130,15 @@ namespace Basler.Pylon.Internals.Native
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool CInfoBase_IsSubset(IntPtr self, IProperties subset, out IntPtr exception);
+        private static extern bool CInfoBase_IsSubset(IntPtr self, IntPtr subset, out IntPtr exception);
         /// <summary>
-        /// subset goes to the native call as the managed interface reference itself, not as a
-        /// native pointer.
+        /// subset goes to the native call as its native pointer, so it must be an InfoBase.
         /// </summary>
         public virtual bool IsSubset(IProperties subset)
         {
             bool cns;
             IntPtr exception;
-            cns = CInfoBase_IsSubset(NativeObject, subset, out exception);
+            cns = CInfoBase_IsSubset(NativeObject, (subset as InfoBase)!.NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
             return cns;
         }

@@ -99,11 +99,10 @@ namespace Basler.Pylon.Internals.Native
         }
 
         /// <summary>
-        /// fileName has no MarshalAs attribute, so it uses default string marshalling rather than
-        /// the UTF-8 form used for file names elsewhere.
+        /// fileName is marshalled as UTF-8, like file names elsewhere.
         /// </summary>
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void IDevFileStream_open(IntPtr self, IntPtr @interface, string fileName, out IntPtr exception);
+        private static extern void IDevFileStream_open(IntPtr self, IntPtr @interface, [MarshalAs(UnmanagedType.LPUTF8Str)] string fileName, out IntPtr exception);
         public void Open(INodeMap @interface, string fileName)
         {
             IntPtr exception;

@@ -23,7 +23,7 @@ internal class OutputDevFileStream : NativeObjectWrapper, IDisposable
     private static extern bool ODevFileStream_eof(IntPtr self, out IntPtr exception);
 
     [DllImport("Basler.Pylon.ExternC", EntryPoint = "ODevFileStream_open", CallingConvention = CallingConvention.Cdecl)]
-    private static extern void ODevFileStream_open(IntPtr self, IntPtr @interface, string fileName, out IntPtr exception);
+    private static extern void ODevFileStream_open(IntPtr self, IntPtr @interface, [MarshalAs(UnmanagedType.LPUTF8Str)] string fileName, out IntPtr exception);
 
     [DllImport("Basler.Pylon.ExternC", EntryPoint = "ODevFileStream_write", CallingConvention = CallingConvention.Cdecl)]
     private static extern void ODevFileStream_write(IntPtr self, IntPtr buffer, long count, out IntPtr exception);
