@@ -65,7 +65,7 @@ namespace Basler.Pylon {
 }
 
 namespace Basler.Pylon.Internals {
-    internal delegate void ChangeLockStateFP(bool aquire);
+    internal delegate void ChangeLockStateFP(bool acquire);
 }
 
 namespace Basler.Pylon.Internals.Native.Helpers {

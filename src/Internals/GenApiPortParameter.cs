@@ -127,7 +127,7 @@ namespace Basler.Pylon.Internals
                 RaiseExceptionIfDisposed();
 
                 // Convert lengths in bytes.
-                var startOffet = startIndex * elementSize;
+                var startOffset = startIndex * elementSize;
                 // Example: int elements (4 bytes), startIndex 3 and length 5 give a byte offset of
                 // 12 and a read of 20 bytes.
                 var sizeInBytes = length * elementSize;
@@ -143,7 +143,7 @@ namespace Basler.Pylon.Internals
 
 
                     // Offset pointer to bufferData according to the given startIndex.
-                    var destPtr = IntPtr.Add(mem.PointerToBuffer, startOffet);
+                    var destPtr = IntPtr.Add(mem.PointerToBuffer, startOffset);
 
                     _port?.Read(destPtr, address, sizeInBytes);
                 }
@@ -239,7 +239,7 @@ namespace Basler.Pylon.Internals
                 RaiseExceptionIfDisposed();
 
                 // Convert lengths in bytes.
-                var startOffet = (startIndex - buffer.GetLowerBound(0)) * elementSize;
+                var startOffset = (startIndex - buffer.GetLowerBound(0)) * elementSize;
                 var sizeInBytes = length * elementSize;
 
                 using( ScopedBufferFixation mem = new ScopedBufferFixation(buffer)) {
@@ -250,7 +250,7 @@ namespace Basler.Pylon.Internals
                     }
 
                     // Offset pointer to bufferData according to the given startIndex.
-                    var destPtr = IntPtr.Add(mem.PointerToBuffer, startOffet);
+                    var destPtr = IntPtr.Add(mem.PointerToBuffer, startOffset);
 
                     _port.Write(destPtr, address, sizeInBytes);
                 }

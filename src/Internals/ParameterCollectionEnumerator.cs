@@ -23,7 +23,7 @@ namespace Basler.Pylon.Internals
         {
             _parameterCollection = parent;
             _names = names;
-            _currentIndex = InitialInderx;
+            _currentIndex = InitialIndex;
             _maxIndex = _names.Count - 1;
         }
 
@@ -109,6 +109,6 @@ namespace Basler.Pylon.Internals
         private List<String> _names;
         private int _maxIndex;
         private int _currentIndex;
-        private const int InitialInderx = -1;
+        private const int InitialIndex = -1;
     }
 }

@@ -134,9 +134,9 @@ namespace Basler.Pylon.Internals
                 }
 
                 if (type.IsValueType) {
-                    long lenght = ((Array)buffer).Length;
+                    long length = ((Array)buffer).Length;
                     int element_size = Marshal.SizeOf(type);
-                    _bufferSize = lenght * element_size;
+                    _bufferSize = length * element_size;
                     _handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                     _ptrBuffer = _handle.AddrOfPinnedObject();
                     return true;
