@@ -373,9 +373,9 @@ namespace Basler.Pylon.Internals
         /// <returns>True if monochrome, false otherwise.</returns>
         public static bool IsMono(this PixelType pixelType)
         {
-            // Bit 0x01000000 of the pixel type value marks a mono layout; Undefined is excluded
+            // The PixelKind.Mono bit of the pixel type value marks a mono layout; Undefined is excluded
             // first. Bayer types carry this bit as well, so IsMono is true for them.
-            return (pixelType != PixelType.Undefined) && (0x01000000 == ((long)pixelType & 0x01000000));
+            return (pixelType != PixelType.Undefined) && ((long)PixelKind.Mono == ((long)pixelType & (long)PixelKind.Mono));
         }
 
         /// <summary>
@@ -398,8 +398,8 @@ namespace Basler.Pylon.Internals
         public static bool IsColorImage(this PixelType pixelType)
         {
             // Bayer types count as colour even though they carry the mono bit; other types count
-            // as colour only through bit 0x02000000.
-            return (pixelType != PixelType.Undefined) && (pixelType.IsBayer() || (((long)pixelType & 0x02000000) != 0));
+            // as colour only through the PixelKind.Color bit.
+            return (pixelType != PixelType.Undefined) && (pixelType.IsBayer() || (((long)pixelType & (long)PixelKind.Color) != 0));
         }
 
         /// <summary>
