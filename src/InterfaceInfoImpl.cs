@@ -31,8 +31,7 @@ namespace Basler.Pylon
             }
 
             // The as cast yields null instead of throwing when the stored info has another type.
-            var interfaceInfo = _infoBase as InterfaceInfo;
-            return interfaceInfo;
+            return _infoBase as InterfaceInfo;
         }
     }
 }

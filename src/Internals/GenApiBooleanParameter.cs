@@ -89,8 +89,7 @@ namespace Basler.Pylon.Internals
         {
             try
             {
-                bool ret = GetValue();
-                return ret;
+                return GetValue();
             }
             catch
             {

@@ -103,8 +103,7 @@ namespace Basler.Pylon.Internals
         {
             try
             {
-                bool ret = IsExecuting();
-                return ret;
+                return IsExecuting();
             }
             catch
             {

@@ -246,8 +246,7 @@ namespace Basler.Pylon.Internals
 		{
 			try
 			{
-				var val = GetValue();
-				return val;
+				return GetValue();
 			}
 			catch
 			{

@@ -104,8 +104,7 @@ namespace Basler.Pylon.Internals
         protected override Object? GetValueAsObject()
         {
             try {
-                var v = GetValue();
-                return v;
+                return GetValue();
             }
             catch {
                 return null;

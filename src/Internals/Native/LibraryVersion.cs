@@ -14,8 +14,6 @@ internal class LibraryVersion : PInvoker
     /// </summary>
     public static new string GetVersion()
     {
-        var version = LibraryVersion_GetVersion();
-        var versionString = version.AsConstString();
-        return versionString;
+        return LibraryVersion_GetVersion().AsConstString();
     }
 }
