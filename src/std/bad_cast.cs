@@ -1,7 +1,3 @@
-using System.Drawing;
-using System.Runtime.InteropServices;
-
-
 namespace std {
 using System.Runtime.InteropServices;
 
