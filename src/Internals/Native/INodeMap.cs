@@ -80,46 +80,46 @@ internal interface INodeMap : IDisposable
 
         public void GetNodes(List<INode> nodes)
         {
-            INodeMap_GetNodes(NativeObject, out IntPtr arrayPtr, out var count, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            INodeMap_GetNodes(NativeObject, out IntPtr arrayPtr, out var count, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             // Appends to the caller's list and never clears it, so existing entries are kept.
             nodes.AddRange(arrayPtr.AsArrayOfObjects(count, ptr => new INode.Wrapper(ptr), NativeArray.FreeNodeArray));
         }
 
         public INode? GetNode(string name)
         {
-            var ret = INodeMap_GetNode(NativeObject, name, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = INodeMap_GetNode(NativeObject, name, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
 
             return (ret != IntPtr.Zero) ? new INode.Wrapper(ret) : null;
         }
 
         public void InvalidateNodes()
         {
-            INodeMap_InvalidateNodes(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            INodeMap_InvalidateNodes(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         public bool Connect(IPort port, string portName)
         {
             // The port must be an IPort.Wrapper. Any other IPort implementation makes the cast
             // produce null and the dereference throw.
-            var ret = INodeMap_Connect(NativeObject, (port as IPort.Wrapper)!.NativeObject, portName, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = INodeMap_Connect(NativeObject, (port as IPort.Wrapper)!.NativeObject, portName, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
         public bool Connect(IPort port)
         {
-            var ret = INodeMap_Connect(NativeObject, (port as IPort.Wrapper)!.NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = INodeMap_Connect(NativeObject, (port as IPort.Wrapper)!.NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
         public string GetDeviceName()
         {
-            var ret = INodeMap_GetDeviceName(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = INodeMap_GetDeviceName(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
 
             // The returned native pointer is converted with AsString. No buffer is allocated on
             // this side.
@@ -128,14 +128,14 @@ internal interface INodeMap : IDisposable
 
         public void Poll(long elapsedTime)
         {
-            INodeMap_Poll(NativeObject, elapsedTime, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            INodeMap_Poll(NativeObject, elapsedTime, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         public ulong GetNumNodes()
         {
-            var ret = INodeMap_GetNumNodes(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = INodeMap_GetNumNodes(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
@@ -145,8 +145,8 @@ internal interface INodeMap : IDisposable
         /// </summary>
         public bool ParseSwissKnifes(List<string>? errorList = null)
         {
-            var ret = INodeMap_ParseSwissKnifes(NativeObject, out IntPtr ptr, out ulong count, errorList != null, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = INodeMap_ParseSwissKnifes(NativeObject, out IntPtr ptr, out ulong count, errorList != null, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             if (errorList != null) errorList.AddRange(ptr.AsArrayOfStrings(count));
             return ret;
         }

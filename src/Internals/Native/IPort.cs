@@ -48,14 +48,14 @@ internal interface IPort : IBase, IDisposable
 
         public void Read(IntPtr buffer, Int64 address, Int64 length)
         {
-            IPort_Read(NativeObject, buffer, address, length, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IPort_Read(NativeObject, buffer, address, length, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         public void Write(IntPtr buffer, Int64 address, Int64 length)
         {
-            IPort_Write(NativeObject, buffer, address, length, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IPort_Write(NativeObject, buffer, address, length, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         /// <summary>

@@ -62,23 +62,23 @@ internal interface IProperties : IDisposable
 
         public virtual int GetPropertyNames(List<string> propertyNames)
         {
-            var ret = IProperties_GetPropertyNames(NativeObject, out var arrayPtr, out var count, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IProperties_GetPropertyNames(NativeObject, out var arrayPtr, out var count, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             propertyNames.AddRange(arrayPtr.AsArrayOfStrings(count));
             return ret;
         }
 
         public virtual bool GetPropertyAvailable(string name)
         {
-            var ret = IProperties_GetPropertyAvailable(NativeObject, name, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IProperties_GetPropertyAvailable(NativeObject, name, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
         public virtual bool GetPropertyValue(string name, out string? value)
         {
-            var ret = IProperties_GetPropertyValue(NativeObject, name, out var ptr, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IProperties_GetPropertyValue(NativeObject, name, out var ptr, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             value = ptr.AsString();
             return ret;
         }
@@ -88,8 +88,8 @@ internal interface IProperties : IDisposable
         /// </summary>
         public virtual IProperties SetPropertyValue(string name, string value)
         {
-            IProperties_SetPropertyValue(NativeObject, name, value, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IProperties_SetPropertyValue(NativeObject, name, value, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return this;
         }
 
@@ -97,8 +97,8 @@ internal interface IProperties : IDisposable
         {
             // subset must be an IProperties.Wrapper. Any other implementation causes a null
             // dereference here.
-            var ret = IProperties_IsSubset(NativeObject, (subset as IProperties.Wrapper)!.NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IProperties_IsSubset(NativeObject, (subset as IProperties.Wrapper)!.NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 

@@ -49,8 +49,8 @@ internal interface IPylonDevice : IDevice
 
         public uint GetNumStreamGrabberChannels()
         {
-            var ret = IPylonDevice_GetNumStreamGrabberChannels(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IPylonDevice_GetNumStreamGrabberChannels(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
@@ -60,8 +60,8 @@ internal interface IPylonDevice : IDevice
         /// </summary>
         public INodeMap GetNodeMap()
         {
-            var ret = IPylonDevice_GetNodeMap(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IPylonDevice_GetNodeMap(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
 
             return new INodeMap.Wrapper(ret, false);
         }
@@ -72,8 +72,8 @@ internal interface IPylonDevice : IDevice
         /// </summary>
         public INodeMap GetTLNodeMap()
         {
-            var ret = IPylonDevice_GetTLNodeMap(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IPylonDevice_GetTLNodeMap(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
 
             return new INodeMap.Wrapper(ret, false);
         }

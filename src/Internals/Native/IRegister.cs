@@ -58,27 +58,27 @@ internal interface IRegister : IValue
         /// </summary>
         public void Set(IntPtr buffer, Int64 length, bool verify = true)
         {
-            IRegister_Set(NativeObject, buffer, length, verify, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IRegister_Set(NativeObject, buffer, length, verify, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         public void Get(IntPtr buffer, Int64 length, bool verify = false, bool ignoreCache = false)
         {
-            IRegister_Get(NativeObject, buffer, length, verify, ignoreCache, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IRegister_Get(NativeObject, buffer, length, verify, ignoreCache, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         public Int64 GetLength()
         {
-            var ret = IRegister_GetLength(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IRegister_GetLength(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
         public Int64 GetAddress()
         {
-            var ret = IRegister_GetAddress(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IRegister_GetAddress(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 

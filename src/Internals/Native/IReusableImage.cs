@@ -45,8 +45,8 @@ internal interface IReusableImage : IImage
         /// </summary>
         public void Release()
         {
-            IReusableImage_Release(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IReusableImage_Release(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         /// <summary>

@@ -50,8 +50,8 @@ internal interface ISelector : IBase, IDisposable
 
         public bool IsSelector()
         {
-            var ret = ISelector_IsSelector(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = ISelector_IsSelector(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
@@ -61,15 +61,15 @@ internal interface ISelector : IBase, IDisposable
         /// </summary>
         public void GetSelectedFeatures(List<IValue> features)
         {
-            ISelector_GetSelectedFeatures(NativeObject, out var arrayPtr, out var count, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            ISelector_GetSelectedFeatures(NativeObject, out var arrayPtr, out var count, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             features.AddRange(arrayPtr.AsArrayOfObjects(count, ptr => new IValue.Wrapper(ptr), NativeArray.FreeValueArray));
         }
 
         public void GetSelectingFeatures(List<IValue> features)
         {
-            ISelector_GetSelectingFeatures(NativeObject, out var arrayPtr, out var count, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            ISelector_GetSelectingFeatures(NativeObject, out var arrayPtr, out var count, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             features.AddRange(arrayPtr.AsArrayOfObjects(count, ptr => new IValue.Wrapper(ptr), NativeArray.FreeValueArray));
         }
 

@@ -49,8 +49,8 @@ internal interface IString : IValue
 
         public void SetValue(string value, bool verify = true)
         {
-            IString_SetValue(NativeObject, value, verify, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            IString_SetValue(NativeObject, value, verify, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         /// <summary>
@@ -59,16 +59,16 @@ internal interface IString : IValue
         /// </summary>
         public string? GetValue(bool verify = false, bool ignoreCache = false)
         {
-            var ptr = IString_GetValue(NativeObject, verify, ignoreCache, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ptr = IString_GetValue(NativeObject, verify, ignoreCache, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
 
             return ptr.AsString();
         }
 
         public Int64 GetMaxLength()
         {
-            var ret = IString_GetMaxLength(NativeObject, out IntPtr x);
-            PInvoker.HandleExceptions(x);
+            var ret = IString_GetMaxLength(NativeObject, out IntPtr exception);
+            PInvoker.HandleExceptions(exception);
             return ret;
         }
 
