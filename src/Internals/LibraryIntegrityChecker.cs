@@ -22,10 +22,10 @@ namespace Basler.Pylon.Internals
 
             var libraryVersion = LibraryVersion.GetVersion();
             Assembly managedModule = Assembly.GetExecutingAssembly();
-            AssemblyFileVersionAttribute _managenAssemblyVersionAttrib = (AssemblyFileVersionAttribute)managedModule.GetCustomAttribute(typeof(AssemblyFileVersionAttribute));
+            AssemblyFileVersionAttribute managedAssemblyVersionAttrib = (AssemblyFileVersionAttribute)managedModule.GetCustomAttribute(typeof(AssemblyFileVersionAttribute));
 
-            if (_managenAssemblyVersionAttrib.Version != libraryVersion) {
-                throw new System.Exception($"Mismatch between the assembly file version ({_managenAssemblyVersionAttrib.Version}) and the native library version ({libraryVersion}). Please ensure both versions are synchronized.");
+            if (managedAssemblyVersionAttrib.Version != libraryVersion) {
+                throw new System.Exception($"Mismatch between the assembly file version ({managedAssemblyVersionAttrib.Version}) and the native library version ({libraryVersion}). Please ensure both versions are synchronized.");
             }
         }
     }

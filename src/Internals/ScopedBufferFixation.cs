@@ -135,8 +135,8 @@ namespace Basler.Pylon.Internals
 
                 if (type.IsValueType) {
                     long length = ((Array)buffer).Length;
-                    int element_size = Marshal.SizeOf(type);
-                    _bufferSize = length * element_size;
+                    int elementSize = Marshal.SizeOf(type);
+                    _bufferSize = length * elementSize;
                     _handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
                     _ptrBuffer = _handle.AddrOfPinnedObject();
                     return true;
