@@ -17,7 +17,7 @@ enum { ComponentUndefined = 0, ComponentIntensity = 1 };             // Componen
 enum { CompressionOff = 0, CompressionOn = 1 };                      // CompressionMode
 enum { CompressionOk = 0, CompressionBufferOverflow = 1, CompressionError = 2 }; // CompressionInfo.compressionStatus
 
-// Callback tables that the managed wrappers pass in (gaps-native.md §4.3); each exception slot a
+// Callback tables that the managed wrappers pass in; each exception slot a
 // callback writes is a record released through destroyEx.
 typedef void (*DestroyExFn)(void*);
 typedef void (*ExFn)(void** ex);
