@@ -52,7 +52,7 @@ namespace Basler.Pylon.Internals
             get
             {
                 // The index starts at -1, so reading Current before the first MoveNext throws.
-                if (_currentIndex <= -1 || _currentIndex > _maxIndex) {
+                if (_currentIndex <= InitialIndex || _currentIndex > _maxIndex) {
                     throw new InvalidOperationException("Element is undefined. Move index to a valid position.");
                 }
 

@@ -45,7 +45,7 @@ namespace Basler.Pylon.Internals.Native.Helpers
             _autoKeyFrameInsertionRate = 20;
             _compressionOptions = new AVICOMPRESSOPTIONS();
             // Only this constructor sets dwFlags. The plain constructor leaves it at its default.
-            _compressionOptions.dwFlags = 1;
+            _compressionOptions.dwFlags = (int)AVICOMPRESSF.VALID;
             // Normalizes the code to exactly four chars: "AB" becomes "AB  " and "MJPGX" becomes
             // "MJPG". An empty string becomes four spaces, and null throws NullReferenceException.
             if (fourCharacterCode.Length < 4)
