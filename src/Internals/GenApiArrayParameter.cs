@@ -115,10 +115,8 @@ namespace Basler.Pylon.Internals
                     {
                         throw (new InvalidOperationException("Could not pin buffer.")).SetExceptionSource(_parentState.Name);
                     }
-                    IntPtr bufferPtr = fix.PointerToBuffer;
-
                     // Reading values from the register and writing them to the MANAGED buffer
-                    _register?.Get(bufferPtr, actualBufferSize, false, false);
+                    _register?.Get(fix.PointerToBuffer, actualBufferSize, false, false);
                 }
             }
         }
@@ -180,9 +178,7 @@ namespace Basler.Pylon.Internals
                     {
                         throw (new InvalidOperationException("Could not pin buffer.")).SetExceptionSource(_parentState.Name);
                     }
-                    IntPtr bufferPtr = fix.PointerToBuffer;
-
-                    _register?.Set(bufferPtr, actualBufferSize, true);
+                    _register?.Set(fix.PointerToBuffer, actualBufferSize, true);
                 }
             }
         }

@@ -80,9 +80,7 @@ namespace Basler.Pylon.Internals
                 }
 
                 // Reached only when the command and its node both exist and the node is readable.
-                bool ret = !_command.IsDone(true);
-
-                return ret;
+                return !_command.IsDone(true);
             }
         }
 

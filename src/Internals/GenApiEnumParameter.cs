@@ -122,7 +122,7 @@ namespace Basler.Pylon.Internals
 				RaiseExceptionIfDisposed();
 				RaiseExceptionIfNotWritable();
 
-				((IValue)_enum)?.FromString(value, true);
+				_enum?.FromString(value, true);
 			}
 		}
 

@@ -27,8 +27,7 @@ namespace Basler.Pylon.Internals.Enums
 
         private static string GetUndefinedValue<T>()
         {
-            var val = Enum.GetNames(typeof(T));
-            return val.FirstOrDefault(n => n.StartsWith("_Undefined"));
+            return Enum.GetNames(typeof(T)).FirstOrDefault(n => n.StartsWith("_Undefined"));
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Basler.Pylon.Internals.Native
             // Event wrapping.
             protected override EventHandlerDelegates BuildDelegates()
             {
-                EventHandlerDelegates ret = new EventHandlerDelegates
+                return new EventHandlerDelegates
                 {
                     AllocateBuffer = AllocateBuffer,
                     FreeBuffer = FreeBuffer,
@@ -80,7 +80,6 @@ namespace Basler.Pylon.Internals.Native
 
                     DestroyExceptionDetails = ExceptionDetailsPointerBuilder.DestroyExceptionDetails,
                 };
-                return ret;
             }
 
             // Free the native object.

@@ -156,7 +156,7 @@ namespace Basler.Pylon.Internals.Native
                 // The event callbacks go through BuildDelegateIfNeeded, keyed by a string that
                 // equals the method name in every entry. A renamed method needs its string changed
                 // too. DestroyConfiguration and DestroyExceptionDetails are assigned directly.
-                EventHandlerDelegates ret = new EventHandlerDelegates
+                return new EventHandlerDelegates
                 {
                     OnAttach = BuildDelegateIfNeeded<EventHandlerDelegates.CFPtr>("OnAttach", () => OnAttach),
                     OnAttached = BuildDelegateIfNeeded<EventHandlerDelegates.CFPtr>("OnAttached", () => OnAttached),
@@ -180,7 +180,6 @@ namespace Basler.Pylon.Internals.Native
 
                     DestroyExceptionDetails = ExceptionDetailsPointerBuilder.DestroyExceptionDetails,
                 };
-                return ret;
             }
 
             // Free the native object.

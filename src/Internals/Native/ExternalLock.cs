@@ -49,14 +49,13 @@ namespace Basler.Pylon.Internals.Native
             // Event wrapping.
             protected override EventHandlerDelegates BuildDelegates()
             {
-                EventHandlerDelegates ret = new EventHandlerDelegates
+                return new EventHandlerDelegates
                 {
                     Lock = Lock,
                     Unlock = Unlock,
 
                     DestroyExceptionDetails = ExceptionDetailsPointerBuilder.DestroyExceptionDetails,
                 };
-                return ret;
             }
 
             // Free the native object.

@@ -110,7 +110,7 @@ namespace Basler.Pylon.Internals.Native
             /// </summary>
             protected override EventHandlerDelegates BuildDelegates()
             {
-                var result = new EventHandlerDelegates
+                return new EventHandlerDelegates
                 {
                     OnImagesSkipped = BuildDelegateIfNeeded("OnImagesSkipped",             () => new EventHandlerDelegates.CULFPtr(OnImagesSkipped)),
                     OnImageGrabbed = BuildDelegateIfNeeded("OnImageGrabbed",              () => new EventHandlerDelegates.CGRFPtr(OnImageGrabbed)),
@@ -120,7 +120,6 @@ namespace Basler.Pylon.Internals.Native
 
                     DestroyExceptionDetails         = ExceptionDetailsPointerBuilder.DestroyExceptionDetails,
                 };
-                return result;
             }
 
             [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
