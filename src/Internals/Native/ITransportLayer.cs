@@ -123,8 +123,8 @@ namespace Basler.Pylon.Internals.Native {
             }
 
             /// <summary>
-            /// Freeing through this wrapper is rejected; interfaces are released through
-            /// DestroyInterface instead.
+            /// Freeing through this wrapper is rejected; transport layers are released through
+            /// TlFactory.ReleaseTl instead.
             /// </summary>
             private protected override void FreeNativeObject() {
                 throw new System.NotSupportedException();

@@ -41,9 +41,9 @@ namespace Basler.Pylon.Internals.Native
         }
 
         /// <summary>
-        /// Without an explicit base call, this uses the base's parameterless constructor. The
-        /// memory-management flag is therefore the base default, not the true given by the internal
-        /// constructor. The same holds for the three constructors below.
+        /// Without an explicit base call, this uses the base's parameterless constructor, so the
+        /// wrapper owns its native object, as with the internal constructor. The same holds for
+        /// the three constructors below.
         /// </summary>
         public ImageDecompressor()
             {
