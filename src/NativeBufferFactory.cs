@@ -31,7 +31,7 @@ namespace Basler.Pylon
         /// </summary>
         public override void AllocateBuffer(ulong bufferSize, out IntPtr createdBuffer, out IntPtr bufferContext)
         {
-            var bufferFactory = new NativeBufferContext();
+            var context = new NativeBufferContext();
             if (_bufferFactory == null)
             {
                 // Use the GCHandle from a pinned byte array
@@ -44,13 +44,13 @@ namespace Basler.Pylon
                 try
                 {
                     var userPinnedObject = new byte[bufferSize];
-                    bufferFactory.CreatedPinnedObject = userPinnedObject;
+                    context.CreatedPinnedObject = userPinnedObject;
                     // This pinned handle is freed in BufferReleaser.DoFree on the path where
                     // BufferFactory is null.
-                    bufferFactory.BufferHandle = GCHandle.Alloc(userPinnedObject, GCHandleType.Pinned);
-                    bufferFactory.CreatedPinnedBuffer = bufferFactory.BufferHandle.AddrOfPinnedObject();
-                    createdBuffer = bufferFactory.CreatedPinnedBuffer;
-                    bufferContext = (IntPtr)bufferFactory.BufferHandle;
+                    context.BufferHandle = GCHandle.Alloc(userPinnedObject, GCHandleType.Pinned);
+                    context.CreatedPinnedBuffer = context.BufferHandle.AddrOfPinnedObject();
+                    createdBuffer = context.CreatedPinnedBuffer;
+                    bufferContext = (IntPtr)context.BufferHandle;
                 }
                 catch
                 {
@@ -90,16 +90,16 @@ namespace Basler.Pylon
                 createdBuffer = pinnedBuffer;
                 // A non-null BufferFactory tells DoFree to return the buffer to the user factory
                 // rather than unpin it.
-                bufferFactory.BufferFactory = _bufferFactory;
-                bufferFactory.CreatedPinnedObject = userPinnedObject;
-                bufferFactory.CreatedPinnedBuffer = pinnedBuffer;
-                bufferFactory.BufferUserData = bufferUserData;
+                context.BufferFactory = _bufferFactory;
+                context.CreatedPinnedObject = userPinnedObject;
+                context.CreatedPinnedBuffer = pinnedBuffer;
+                context.BufferUserData = bufferUserData;
             }
 
             // We put the manager object into our bufferContext and pass it back
             // to the native layer. When we get the buffer back from the
             // native layer to destroy it, we pass this information back. 
-            bufferContext = (IntPtr)GCHandle.Alloc(bufferFactory, GCHandleType.Normal);
+            bufferContext = (IntPtr)GCHandle.Alloc(context, GCHandleType.Normal);
         }
 
         public override void FreeBuffer(IntPtr createdBuffer, IntPtr bufferContext)

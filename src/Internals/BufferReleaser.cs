@@ -16,18 +16,18 @@ namespace Basler.Pylon.Internals
                 var handle = GCHandle.FromIntPtr(bufferContext);
                 // The context must have come from AllocateBuffer; any other target fails this
                 // cast.
-                var fileHandle = (NativeBufferContext)handle.Target;
+                var context = (NativeBufferContext)handle.Target;
 
                 // Did we directly use the GCHandle for internal buffers?
-                if (fileHandle.BufferFactory == null)
+                if (context.BufferFactory == null)
                 {
                     // Free the object we manually allocated the pinned object in AllocateBuffer()
-                    if (fileHandle.BufferHandle.IsAllocated) { fileHandle.BufferHandle.Free(); }
+                    if (context.BufferHandle.IsAllocated) { context.BufferHandle.Free(); }
                 }
                 else
                 {
                     // Call user code to free Buffer.
-                    fileHandle.BufferFactory.FreeBuffer(fileHandle.CreatedPinnedObject, fileHandle.CreatedPinnedBuffer, fileHandle.BufferUserData);
+                    context.BufferFactory.FreeBuffer(context.CreatedPinnedObject, context.CreatedPinnedBuffer, context.BufferUserData);
                 }
                 // The outer handle is freed last. After this, the same bufferContext must not be
                 // passed again.

@@ -147,10 +147,10 @@ namespace Basler.Pylon.Internals
 		/// Attempts to attach to associated camera parameter.
 		/// </summary>
 		/// <returns><value>true</value>, if successful, otherwise false.</returns>
-		public override bool Attach(INodeMap pNodeMap)
+		public override bool Attach(INodeMap nodeMap)
 		{
 			// A null node leaves the wrapper unattached, and Attach reports false.
-			_integer = AttachImpl<IInteger>(pNodeMap);
+			_integer = AttachImpl<IInteger>(nodeMap);
 			return _integer != null;
 		}
 		#endregion

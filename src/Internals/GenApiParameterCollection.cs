@@ -10,7 +10,7 @@ namespace Basler.Pylon.Internals
 {
     internal class GenApiParameterCollection : IParameterCollection
     {
-        private List<GenApiNodeMapWrapper> _nodeMapWrappersIsAnnouncedOrder;
+        private List<GenApiNodeMapWrapper> _nodeMapWrappersInAnnouncedOrder;
 
         private Dictionary<string, GenApiNodeMapWrapper> _parameterSets;
 
@@ -131,7 +131,7 @@ namespace Basler.Pylon.Internals
 
         public GenApiParameterCollection(ObjectStateTracker parentState)
         {
-            _nodeMapWrappersIsAnnouncedOrder = new List<GenApiNodeMapWrapper>();
+            _nodeMapWrappersInAnnouncedOrder = new List<GenApiNodeMapWrapper>();
             _parameterSets = new Dictionary<string, GenApiNodeMapWrapper>();
             _parentState = parentState;
         }
@@ -173,7 +173,7 @@ namespace Basler.Pylon.Internals
                 // walks that snapshot after the lock is released.
                 RaiseExceptionIfDisposed();
                 List<string> list = new List<string>();
-                foreach (GenApiNodeMapWrapper item in _nodeMapWrappersIsAnnouncedOrder)
+                foreach (GenApiNodeMapWrapper item in _nodeMapWrappersInAnnouncedOrder)
                 {
                     item?.GetParameterPaths(list);
                 }
@@ -199,7 +199,7 @@ namespace Basler.Pylon.Internals
             Debug.Assert(!_parameterSets.TryGetValue(nodeMapName, out value));
             value = new GenApiNodeMapWrapper(nodeMapName, needsParentOpen, _parentState);
             _parameterSets.Add(nodeMapName, value);
-            _nodeMapWrappersIsAnnouncedOrder.Add(value);
+            _nodeMapWrappersInAnnouncedOrder.Add(value);
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace Basler.Pylon.Internals
             {
                 _parameterSets.Add(nodeMapName, nodeWrapper);
             }
-            _nodeMapWrappersIsAnnouncedOrder.Add(nodeWrapper);
+            _nodeMapWrappersInAnnouncedOrder.Add(nodeWrapper);
         }
 
         public GenApiNodeMapWrapper GetWrapper(string nodeMapName)
@@ -404,8 +404,7 @@ namespace Basler.Pylon.Internals
             {
                 throw new ArgumentNullException("identifier", "Error parsing parameter name.");
             }
-            char[] array = identifier.ToCharArray();
-            foreach (char c in array)
+            foreach (char c in identifier)
             {
                 // char.IsLetter and char.IsDigit accept any Unicode letter or digit, not only
                 // ASCII. Any other character, including '@', '/' and '.', is rejected.
@@ -504,21 +503,21 @@ namespace Basler.Pylon.Internals
                     "/",
                     "\\"
                 };
-                string[] array = name.Substring(1).Split(separator, StringSplitOptions.None);
-                if (array.Length == 2)
+                string[] nameParts = name.Substring(1).Split(separator, StringSplitOptions.None);
+                if (nameParts.Length == 2)
                 {
-                    wrapperName = array[0];
-                    parameterName = array[1];
+                    wrapperName = nameParts[0];
+                    parameterName = nameParts[1];
                     RaiseExceptionIfIdentifierBad(wrapperName);
                     RaiseExceptionIfIdentifierBad(parameterName);
-                    _parameterSets.TryGetValue(array[0], out nodeMapWrapper);
+                    _parameterSets.TryGetValue(nameParts[0], out nodeMapWrapper);
                 }
             }
             else
             {
                 // A plain name needs at least one announced group. The first one announced is the
                 // default.
-                nodeMapWrapper = _nodeMapWrappersIsAnnouncedOrder[0];
+                nodeMapWrapper = _nodeMapWrappersInAnnouncedOrder[0];
                 wrapperName = nodeMapWrapper.GetWrapperName();
                 parameterName = name;
                 RaiseExceptionIfIdentifierBad(parameterName);
@@ -535,7 +534,7 @@ namespace Basler.Pylon.Internals
             {
                 if (disposing)
                 {
-                    _nodeMapWrappersIsAnnouncedOrder.Clear();
+                    _nodeMapWrappersInAnnouncedOrder.Clear();
                     _parameterSets.Clear();
                 }
                 _disposed = true;

@@ -250,9 +250,9 @@ namespace Basler.Pylon.Internals
                     }
 
                     // Offset pointer to bufferData according to the given startIndex.
-                    var destPtr = IntPtr.Add(mem.PointerToBuffer, startOffset);
+                    var sourcePtr = IntPtr.Add(mem.PointerToBuffer, startOffset);
 
-                    _port.Write(destPtr, address, sizeInBytes);
+                    _port.Write(sourcePtr, address, sizeInBytes);
                 }
             }
         }

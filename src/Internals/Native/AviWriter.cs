@@ -52,14 +52,14 @@ namespace Basler.Pylon.Internals.Native
                 ? Marshal.AllocHGlobal(Marshal.SizeOf<AviCompressionOptions>())
                 : IntPtr.Zero;
 
-            IntPtr pixelException;
+            IntPtr exception;
             try {
                 if (compressionOptions.HasValue) {
                     // false: the new block holds no earlier struct whose fields would need freeing
                     // first.
                     Marshal.StructureToPtr(compressionOptions.Value, paOptions, false);
                 }
-                CAviWriter_Open(NativeObject, filename, framesPerSecondPlayback, pixelType, width, height, orientation, paOptions, out pixelException);
+                CAviWriter_Open(NativeObject, filename, framesPerSecondPlayback, pixelType, width, height, orientation, paOptions, out exception);
             }
             finally {
                 // Freed in every case, including when StructureToPtr or the native call throws, so
@@ -70,20 +70,20 @@ namespace Basler.Pylon.Internals.Native
             }
             // Native errors come back through the out pointer instead of as a throw. They become a
             // managed exception only after the options memory is released.
-            PInvoker.HandleExceptions(pixelException);
+            PInvoker.HandleExceptions(exception);
         }
 
         /// <summary>Determines whether the AVI session has been opened.</summary>
         /// <returns>True if Open() has been called before.</returns>
         public bool IsOpen()
         {
-            bool pixelResult;
-            IntPtr pixelException;
-            pixelResult = CAviWriter_IsOpen(NativeObject, out pixelException);
+            bool result;
+            IntPtr exception;
+            result = CAviWriter_IsOpen(NativeObject, out exception);
             // The error pointer is checked before the result is returned, so a failed native call
             // never yields a result.
-            PInvoker.HandleExceptions(pixelException);
-            return pixelResult;
+            PInvoker.HandleExceptions(exception);
+            return result;
         }
 
         /// <summary>Closes the AVI recording.</summary>
@@ -92,9 +92,9 @@ namespace Basler.Pylon.Internals.Native
         /// </remarks>
         public void Close()
         {
-            IntPtr pixelException;
-            CAviWriter_Close(NativeObject, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
+            IntPtr exception;
+            CAviWriter_Close(NativeObject, out exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         // Add overloads.
@@ -115,11 +115,11 @@ namespace Basler.Pylon.Internals.Native
         /// </remarks>
         public void Add(IImage image, KeyFrameSelection keyFrameSelection = KeyFrameSelection.Auto)
         {
-            IntPtr pixelException;
+            IntPtr exception;
             // The image must be an IImage.Wrapper, because its native handle is what the native
             // writer receives.
-            CAviWriter_Add(NativeObject, (image as IImage.Wrapper).NativeObject, keyFrameSelection, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
+            CAviWriter_Add(NativeObject, (image as IImage.Wrapper).NativeObject, keyFrameSelection, out exception);
+            PInvoker.HandleExceptions(exception);
         }
 
         #region Raw buffer
@@ -148,11 +148,11 @@ namespace Basler.Pylon.Internals.Native
         public void Add(IntPtr buffer, UInt64 bufferSize, PixelType pixelType, uint width, uint height, UInt64 paddingX,
             ImageOrientation orientation, KeyFrameSelection keyFrameSelection = KeyFrameSelection.Auto)
         {
-            IntPtr pixelException;
+            IntPtr exception;
             // bufferSize tells the native side how many bytes it may read at buffer. The memory
             // must stay valid until the call returns.
-            CAviWriter_Add(NativeObject, buffer, bufferSize, pixelType, width, height, paddingX, orientation, keyFrameSelection, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
+            CAviWriter_Add(NativeObject, buffer, bufferSize, pixelType, width, height, paddingX, orientation, keyFrameSelection, out exception);
+            PInvoker.HandleExceptions(exception);
         }
         #endregion
 
@@ -167,34 +167,34 @@ namespace Basler.Pylon.Internals.Native
         public bool CanAddWithoutConversion(PixelType pixelType, uint width, uint height, UInt64 paddingX,
             ImageOrientation orientation)
         {
-            bool pixelResult;
-            IntPtr pixelException;
-            pixelResult = CAviWriter_CanAddWithoutConversion(NativeObject, pixelType, width, height, paddingX, orientation, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
-            return pixelResult;
+            bool result;
+            IntPtr exception;
+            result = CAviWriter_CanAddWithoutConversion(NativeObject, pixelType, width, height, paddingX, orientation, out exception);
+            PInvoker.HandleExceptions(exception);
+            return result;
         }
         /// <summary>Determines whether an image can be added without loss of quality or time (= without conversion).</summary>
         /// <param name="image">The image to add.</param>
         /// <returns>True if value can be added without conversion.</returns>
         public bool CanAddWithoutConversion(IImage image)
         {
-            bool pixelResult;
-            IntPtr pixelException;
+            bool result;
+            IntPtr exception;
             // Same requirement as Add: only an IImage.Wrapper supplies the native image handle.
-            pixelResult = CAviWriter_CanAddWithoutConversion(NativeObject, (image as IImage.Wrapper).NativeObject, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
-            return pixelResult;
+            result = CAviWriter_CanAddWithoutConversion(NativeObject, (image as IImage.Wrapper).NativeObject, out exception);
+            PInvoker.HandleExceptions(exception);
+            return result;
         }
 
         /// <summary>Gets the number of images which have been added to the current AVI session.</summary>
         /// <returns>Number of images added.</returns>
         public UInt64 GetCountOfAddedImages()
         {
-            UInt64 pixelResult;
-            IntPtr pixelException;
-            pixelResult = CAviWriter_GetCountOfAddedImages(NativeObject, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
-            return pixelResult;
+            UInt64 result;
+            IntPtr exception;
+            result = CAviWriter_GetCountOfAddedImages(NativeObject, out exception);
+            PInvoker.HandleExceptions(exception);
+            return result;
         }
 
         /// <summary>Gets the total number of bytes which have been encoded and written to disk.</summary>
@@ -204,13 +204,13 @@ namespace Basler.Pylon.Internals.Native
         /// </remarks>
         public UInt64 GetImageDataBytesWritten()
         {
-            UInt64 pixelResult;
-            IntPtr pixelException;
+            UInt64 result;
+            IntPtr exception;
             // Updated only on keyframes and on Close. Between keyframes it can lag behind the
             // added images.
-            pixelResult = CAviWriter_GetImageDataBytesWritten(NativeObject, out pixelException);
-            PInvoker.HandleExceptions(pixelException);
-            return pixelResult;
+            result = CAviWriter_GetImageDataBytesWritten(NativeObject, out exception);
+            PInvoker.HandleExceptions(exception);
+            return result;
         }
 
         #endregion

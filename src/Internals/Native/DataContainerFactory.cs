@@ -42,23 +42,23 @@ namespace Basler.Pylon.Internals.Native
             // The context is passed to native code as a GCHandle so the callee can reach this
             // managed object; the handle must be freed exactly once, either on a native error or
             // when the grab result is released.
-            var nctx = new NativeBufferContext();
-            var ncontext = (IntPtr)GCHandle.Alloc(nctx);
-            DataContainerFactory_CreateFromFile(fileName, ncontext, out var container,
+            var bufferContext = new NativeBufferContext();
+            var contextHandle = (IntPtr)GCHandle.Alloc(bufferContext);
+            DataContainerFactory_CreateFromFile(fileName, contextHandle, out var container,
                 out var grabResultPtr, out var bufferAddress, out var exception);
             // On a native exception the handle is freed here before the throw, since no GrabResult
             // exists yet to take over that duty.
             HandleExceptions(exception,
-                () => GCHandle.FromIntPtr(ncontext).Free());
+                () => GCHandle.FromIntPtr(contextHandle).Free());
 
             // The buffer address is only known after the native call, so it is stored on the
             // context afterwards.
-            nctx.CreatedPinnedBuffer = bufferAddress;
+            bufferContext.CreatedPinnedBuffer = bufferAddress;
 
             var pylonDataContainer = new PylonDataContainer(container, true);
-            // The grab result owns the handle release; it is disposed when this method returns, so
-            // the returned DataContainer must not depend on the handle staying alive.
-            using var grabResult = new GrabResult(grabResultPtr, () => GCHandle.FromIntPtr(ncontext).Free());
+            // The grab result owns the handle release. This copy is disposed when this method
+            // returns; the DataContainer keeps its own copy, which holds the handle until released.
+            using var grabResult = new GrabResult(grabResultPtr, () => GCHandle.FromIntPtr(contextHandle).Free());
             return new DataContainer(pylonDataContainer, grabResult);
         }
     }

@@ -67,25 +67,25 @@ namespace Basler.Pylon.Internals.Native
         {
             // The native side creates a new node map here, so the caller receives a fresh map
             // rather than filling in an existing one.
-            CFeaturePersistence_LoadFromString(features, out IntPtr p_nodeMap, validate, out IntPtr exception);
+            CFeaturePersistence_LoadFromString(features, out IntPtr nativeNodeMap, validate, out IntPtr exception);
 
             HandleExceptions(exception);
 
             // The wrapper is built only after the exception check. A failed load therefore never
             // hands back a wrapper around a pointer that was never set.
-            nodeMap = new INodeMap.Wrapper(p_nodeMap, true);
+            nodeMap = new INodeMap.Wrapper(nativeNodeMap, true);
         }
 
         public static void SaveToString (
             out string features,
             INodeMap nodeMap)
         {
-            CFeaturePersistence_SaveToString(out IntPtr p_features, (nodeMap as INodeMap.Wrapper).NativeObject, out IntPtr exception);
+            CFeaturePersistence_SaveToString(out IntPtr nativeFeatures, (nodeMap as INodeMap.Wrapper).NativeObject, out IntPtr exception);
 
             HandleExceptions(exception);
 
             // The string is converted only after the exception check has passed.
-            features = p_features.AsString();
+            features = nativeFeatures.AsString();
         }
     }
 }

@@ -243,7 +243,7 @@ namespace Basler.Pylon.Internals.Native
             // The delegate is created first so that the same instance is passed to native code and
             // then stored in the dictionary. If two separate conversions were made, the stored
             // reference would not protect the instance native code holds.
-            var callback = ConvertToCallbackFptr(@delegate);
+            var callback = ConvertToCallbackFPtr(@delegate);
 
             IntPtr callbackHandle = Global_Register(
                 (node as INode.Wrapper).NativeObject,
@@ -275,7 +275,7 @@ namespace Basler.Pylon.Internals.Native
             _callbacks.Remove(callbackHandle, out _);
         }
     
-        private static CallbackFPtr ConvertToCallbackFptr (CallbackDelegate @delegate)
+        private static CallbackFPtr ConvertToCallbackFPtr (CallbackDelegate @delegate)
         {
             return (IntPtr node, ref IntPtr exception) =>
             {

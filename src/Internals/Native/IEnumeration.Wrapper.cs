@@ -74,9 +74,9 @@ internal interface IEnumeration : IValue
 
         public void GetSymbolics(List<string> symbolics)
         {
-            IEnumeration_GetSymbolics(NativeObject, out var entries, out var count, out var exception);
+            IEnumeration_GetSymbolics(NativeObject, out var symbolicsNative, out var count, out var exception);
             PInvoker.HandleExceptions(exception);
-            symbolics.AddRange((entries).AsArrayOfStrings(count));
+            symbolics.AddRange((symbolicsNative).AsArrayOfStrings(count));
         }
 
         public void GetEntries(List<IEnumEntry> entries)

@@ -30,7 +30,7 @@ internal interface IFloat : IValue
     /// Both Impose methods pass the value straight to the native side and raise its errors as
     /// exceptions.
     /// </summary>
-    void ImposeMin(double Value);
+    void ImposeMin(double value);
 
     void ImposeMax(double value);
 
@@ -85,7 +85,7 @@ internal interface IFloat : IValue
         private static extern long IFloat_GetDisplayPrecision(IntPtr self, out IntPtr exception);
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
-        private static extern void IFloat_ImposeMin(IntPtr self, double Value, out IntPtr exception);
+        private static extern void IFloat_ImposeMin(IntPtr self, double value, out IntPtr exception);
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
         private static extern void IFloat_ImposeMax(IntPtr self, double value, out IntPtr exception);
@@ -196,9 +196,9 @@ internal interface IFloat : IValue
             return value;
         }
 
-        public void ImposeMin(double Value)
+        public void ImposeMin(double value)
         {
-            IFloat_ImposeMin(NativeObject, Value, out var exception);
+            IFloat_ImposeMin(NativeObject, value, out var exception);
             PInvoker.HandleExceptions(exception);
         }
 

@@ -312,15 +312,15 @@ namespace Basler.Pylon.Internals.Native
 			{
 				// Native code returns a pointer to an array plus its element count as a 64-bit
 				// value.
-				IntPtr children_tmp;
-				UInt64 children_tmp2;
+				IntPtr childArray;
+				UInt64 childCount;
 				IntPtr exception;
-				INode_GetChildren( NativeObject, out children_tmp, out children_tmp2, linkType, out exception );
+				INode_GetChildren( NativeObject, out childArray, out childCount, linkType, out exception );
 				PInvoker.HandleExceptions( exception );
 				// Each element is wrapped as an INode; FreeNodeArray is handed in to release the
 				// native array. The results are appended, so the caller's existing items are kept
 				// and duplicates are possible if it is called twice.
-				children.AddRange( children_tmp.AsArrayOfObjects( children_tmp2, ( p ) => new Basler.Pylon.Internals.Native.INode.Wrapper( p ), NativeArray.FreeNodeArray ) );
+				children.AddRange( childArray.AsArrayOfObjects( childCount, ( p ) => new Basler.Pylon.Internals.Native.INode.Wrapper( p ), NativeArray.FreeNodeArray ) );
 			}
 			
 			/// <summary>
@@ -329,14 +329,14 @@ namespace Basler.Pylon.Internals.Native
 			/// <param name="parents">A reference to a node list receiving pointers to the node's parents.</param>
 			public void GetParents( List<Basler.Pylon.Internals.Native.INode> parents )
 			{
-				IntPtr parents_tmp;
-				UInt64 parents_tmp2;
+				IntPtr parentArray;
+				UInt64 parentCount;
 				IntPtr exception;
-				INode_GetParents( NativeObject, out parents_tmp, out parents_tmp2, out exception );
+				INode_GetParents( NativeObject, out parentArray, out parentCount, out exception );
 				PInvoker.HandleExceptions( exception );
 				// Same pattern as GetChildren: parents are appended to the caller's list rather
 				// than replacing it, and the native array is released through FreeNodeArray.
-				parents.AddRange( parents_tmp.AsArrayOfObjects( parents_tmp2, ( p ) => new Basler.Pylon.Internals.Native.INode.Wrapper( p ), NativeArray.FreeNodeArray ) );
+				parents.AddRange( parentArray.AsArrayOfObjects( parentCount, ( p ) => new Basler.Pylon.Internals.Native.INode.Wrapper( p ), NativeArray.FreeNodeArray ) );
 			}
 			
 			/// <summary>
@@ -385,12 +385,12 @@ namespace Basler.Pylon.Internals.Native
 			/// </summary>
 			public void GetPropertyNames( List<string> propertyNames )
 			{
-				IntPtr propertyNames_tmp;
-				UInt64 propertyNames_tmp2;
+				IntPtr propertyNameArray;
+				UInt64 propertyNameCount;
 				IntPtr exception;
-				INode_GetPropertyNames( NativeObject, out propertyNames_tmp, out propertyNames_tmp2, out exception );
+				INode_GetPropertyNames( NativeObject, out propertyNameArray, out propertyNameCount, out exception );
 				PInvoker.HandleExceptions( exception );
-				propertyNames.AddRange( propertyNames_tmp.AsArrayOfStrings( propertyNames_tmp2 ) );
+				propertyNames.AddRange( propertyNameArray.AsArrayOfStrings( propertyNameCount ) );
 			}
 			
 			/// <summary>

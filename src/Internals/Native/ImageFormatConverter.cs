@@ -80,12 +80,12 @@ namespace Basler.Pylon.Internals.Native
         private static extern byte CImageFormatConverter_IsInitialized(IntPtr self, PixelType sourcePixelType, out IntPtr exception);
         public bool IsInitialized(PixelType sourcePixelType)
         {
-            byte cns;
+            byte result;
             IntPtr exception;
-            cns = CImageFormatConverter_IsInitialized(NativeObject, sourcePixelType, out exception);
+            result = CImageFormatConverter_IsInitialized(NativeObject, sourcePixelType, out exception);
             PInvoker.HandleExceptions(exception, null);
             // The native call returns a byte, and any non-zero value counts as true.
-            return cns != 0;
+            return result != 0;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
@@ -104,11 +104,11 @@ namespace Basler.Pylon.Internals.Native
         private static extern byte CImageFormatConverter_ImageHasDestinationFormat(IntPtr self, PixelType sourcePixelType, ulong sourcePaddingX, ImageOrientation sourceOrientation, out IntPtr exception);
         public bool ImageHasDestinationFormat(PixelType sourcePixelType, ulong sourcePaddingX, ImageOrientation sourceOrientation)
         {
-            byte cns;
+            byte result;
             IntPtr exception;
-            cns = CImageFormatConverter_ImageHasDestinationFormat(NativeObject, sourcePixelType, sourcePaddingX, sourceOrientation, out exception);
+            result = CImageFormatConverter_ImageHasDestinationFormat(NativeObject, sourcePixelType, sourcePaddingX, sourceOrientation, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns != 0;
+            return result != 0;
         }
 
         /// <summary>
@@ -119,11 +119,11 @@ namespace Basler.Pylon.Internals.Native
         private static extern ulong CImageFormatConverter_GetBufferSizeForConversion(IntPtr self, PixelType sourcePixelType, uint sourceWidth, uint sourceHeight, out IntPtr exception);
         public ulong GetBufferSizeForConversion(PixelType sourcePixelType, uint sourceWidth, uint sourceHeight)
         {
-            ulong cns;
+            ulong result;
             IntPtr exception;
-            cns = CImageFormatConverter_GetBufferSizeForConversion(NativeObject, sourcePixelType, sourceWidth, sourceHeight, out exception);
+            result = CImageFormatConverter_GetBufferSizeForConversion(NativeObject, sourcePixelType, sourceWidth, sourceHeight, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", EntryPoint = "CImageFormatConverter_Convert_4", CallingConvention = CallingConvention.Cdecl)]
@@ -146,33 +146,33 @@ namespace Basler.Pylon.Internals.Native
         /// </summary>
         public static bool IsSupportedInputFormat(PixelType sourcePixelType)
         {
-            byte cns;
+            byte result;
             IntPtr exception;
-            cns = CImageFormatConverter_IsSupportedInputFormat(sourcePixelType, out exception);
+            result = CImageFormatConverter_IsSupportedInputFormat(sourcePixelType, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns != 0;
+            return result != 0;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
         private static extern byte CImageFormatConverter_IsSupportedOutputFormat(PixelType destinationPixelType, out IntPtr exception);
         public static bool IsSupportedOutputFormat(PixelType destinationPixelType)
         {
-            byte cns;
+            byte result;
             IntPtr exception;
-            cns = CImageFormatConverter_IsSupportedOutputFormat(destinationPixelType, out exception);
+            result = CImageFormatConverter_IsSupportedOutputFormat(destinationPixelType, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns != 0;
+            return result != 0;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr CImageFormatConverter_GetNodeMap(IntPtr self, out IntPtr exception);
         public INodeMap GetNodeMap()
         {
-            IntPtr cns, exception;
-            cns = CImageFormatConverter_GetNodeMap(NativeObject, out exception);
+            IntPtr result, exception;
+            result = CImageFormatConverter_GetNodeMap(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
             // A new wrapper is built on every call, with false as its second argument.
-            return new INodeMap.Wrapper(cns, false);
+            return new INodeMap.Wrapper(result, false);
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
@@ -186,11 +186,11 @@ namespace Basler.Pylon.Internals.Native
         {
             get
             {
-                PixelType cns;
+                PixelType result;
                 IntPtr exception;
-                cns = CImageFormatConverter_GetOutputPixelFormat(NativeObject, out exception);
+                result = CImageFormatConverter_GetOutputPixelFormat(NativeObject, out exception);
                 PInvoker.HandleExceptions(exception, null);
-                return cns;
+                return result;
             }
             set
             {

@@ -82,11 +82,11 @@ namespace Basler.Pylon.Internals.Native
         private static extern int CImagePersistenceOptions_GetQuality(IntPtr self, out IntPtr exception);
         public int GetQuality()
         {
-            int cns;
+            int result;
             IntPtr exception;
-            cns = CImagePersistenceOptions_GetQuality(NativeObject, out exception);
+            result = CImagePersistenceOptions_GetQuality(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         #endregion functions with native invocations

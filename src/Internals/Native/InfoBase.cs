@@ -48,11 +48,11 @@ namespace Basler.Pylon.Internals.Native
         private static extern IntPtr CInfoBase_GetDeviceClass(IntPtr self, out IntPtr exception);
         public string GetDeviceClass()
         {
-            string cns;
+            string result;
             IntPtr exception;
-            cns = CInfoBase_GetDeviceClass(NativeObject, out exception).AsString();
+            result = CInfoBase_GetDeviceClass(NativeObject, out exception).AsString();
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
@@ -63,15 +63,15 @@ namespace Basler.Pylon.Internals.Native
         /// </summary>
         public virtual int GetPropertyNames(List<string> names)
         {
-            int cns;
+            int result;
             IntPtr nativeNames;
             UInt64 count;
             IntPtr exception;
-            cns = CInfoBase_GetPropertyNames(NativeObject, out nativeNames, out count, out exception);
+            result = CInfoBase_GetPropertyNames(NativeObject, out nativeNames, out count, out exception);
             PInvoker.HandleExceptions(exception, null);
             // The native count sets how many strings are read from the returned pointer.
             names.AddRange(nativeNames.AsArrayOfStrings(count));
-            return cns;
+            return result;
         }
 
         /// <summary>
@@ -82,11 +82,11 @@ namespace Basler.Pylon.Internals.Native
         private static extern bool CInfoBase_GetPropertyAvailable(IntPtr self, [MarshalAs(UnmanagedType.LPUTF8Str)] string name, out IntPtr exception);
         public virtual bool GetPropertyAvailable(string name)
         {
-            bool cns;
+            bool result;
             IntPtr exception;
-            cns = CInfoBase_GetPropertyAvailable(NativeObject, name, out exception);
+            result = CInfoBase_GetPropertyAvailable(NativeObject, name, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
@@ -96,13 +96,13 @@ namespace Basler.Pylon.Internals.Native
         /// </summary>
         public virtual bool GetPropertyValue(string name, out string value)
         {
-            bool cns;
+            bool result;
             IntPtr nativeValue, exception;
 
-            cns = CInfoBase_GetPropertyValue(NativeObject, name, out nativeValue, out exception);
+            result = CInfoBase_GetPropertyValue(NativeObject, name, out nativeValue, out exception);
             PInvoker.HandleExceptions(exception, null);
             value = nativeValue.AsString();
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
@@ -122,11 +122,11 @@ namespace Basler.Pylon.Internals.Native
         private static extern bool CInfoBase_IsUserProvided(IntPtr self, out IntPtr exception);
         public virtual bool IsUserProvided()
         {
-            bool cns;
+            bool result;
             IntPtr exception;
-            cns = CInfoBase_IsUserProvided(NativeObject, out exception);
+            result = CInfoBase_IsUserProvided(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
@@ -136,11 +136,11 @@ namespace Basler.Pylon.Internals.Native
         /// </summary>
         public virtual bool IsSubset(IProperties subset)
         {
-            bool cns;
+            bool result;
             IntPtr exception;
-            cns = CInfoBase_IsSubset(NativeObject, (subset as InfoBase)!.NativeObject, out exception);
+            result = CInfoBase_IsSubset(NativeObject, (subset as InfoBase)!.NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         #endregion functions with native invocations

@@ -69,33 +69,33 @@ namespace Basler.Pylon.Internals.Native
         /// </summary>
         public bool IsOpen()
         {
-            bool cns;
+            bool result;
             IntPtr exception;
-            cns = IDevFileStream_is_open(NativeObject, out exception);
+            result = IDevFileStream_is_open(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
         private static extern bool IDevFileStream_good(IntPtr self, out IntPtr exception);
         public bool IsGood()
         {
-            bool cns;
+            bool result;
             IntPtr exception;
-            cns = IDevFileStream_good(NativeObject, out exception);
+            result = IDevFileStream_good(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]
         private static extern bool IDevFileStream_fail(IntPtr self, out IntPtr exception);
         public bool HasFailed()
         {
-            bool cns;
+            bool result;
             IntPtr exception;
-            cns = IDevFileStream_fail(NativeObject, out exception);
+            result = IDevFileStream_fail(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         /// <summary>
@@ -132,11 +132,11 @@ namespace Basler.Pylon.Internals.Native
         /// </summary>
         public long Count()
         {
-            long cns;
+            long result;
             IntPtr exception;
-            cns = IDevFileStream_gcount(NativeObject, out exception);
+            result = IDevFileStream_gcount(NativeObject, out exception);
             PInvoker.HandleExceptions(exception, null);
-            return cns;
+            return result;
         }
 
         [DllImport("Basler.Pylon.ExternC", CallingConvention = CallingConvention.Cdecl)]

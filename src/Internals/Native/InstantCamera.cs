@@ -455,8 +455,8 @@ namespace Basler.Pylon.Internals.Native
       else
       {
         // A null factory sends null delegates and a zero pointer.
-        CInstantCamera_SetBufferFactory(NativeObject, null, System.IntPtr.Zero, cleanupProcedure, out System.IntPtr NULL_exception);
-        Helpers.PInvoker.HandleExceptions(NULL_exception);
+        CInstantCamera_SetBufferFactory(NativeObject, null, System.IntPtr.Zero, cleanupProcedure, out System.IntPtr ex);
+        Helpers.PInvoker.HandleExceptions(ex);
       }
     }
     public bool IsGigE()

@@ -19,7 +19,7 @@ namespace Basler.Pylon.Internals.Native
         [DllImport(DllNames.BaslerPylonExternC, CallingConvention = CallingConvention.Cdecl)]
         private static extern int CTlFactory_EnumerateTls(IntPtr self, out IntPtr list, out ulong count, out IntPtr exception);
         [DllImport(DllNames.BaslerPylonExternC, EntryPoint = "CTlFactory_CreateTl_1", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr CTlFactory_CreateTl(IntPtr self, IntPtr ti, out IntPtr exception);
+        private static extern IntPtr CTlFactory_CreateTl(IntPtr self, IntPtr tlInfo, out IntPtr exception);
         [DllImport(DllNames.BaslerPylonExternC, EntryPoint = "CTlFactory_CreateTl_2", CallingConvention = CallingConvention.Cdecl)]
         private static extern IntPtr CTlFactory_CreateTl(IntPtr self, [MarshalAs(UnmanagedType.LPUTF8Str)] string deviceClass, out IntPtr exception);
         [DllImport(DllNames.BaslerPylonExternC, CallingConvention = CallingConvention.Cdecl)]
@@ -76,10 +76,10 @@ namespace Basler.Pylon.Internals.Native
             return result;
         }
 
-        public ITransportLayer CreateTl(TlInfo ti)
+        public ITransportLayer CreateTl(TlInfo tlInfo)
         {
             #region P-invoke call to CTlFactory_CreateTl
-            var result = CTlFactory_CreateTl(NativeObject, ti.NativeObject, out IntPtr exception);
+            var result = CTlFactory_CreateTl(NativeObject, tlInfo.NativeObject, out IntPtr exception);
             PInvoker.HandleExceptions(exception);
             #endregion
             return new ITransportLayer.Wrapper(result);
