@@ -28,7 +28,7 @@ namespace Basler.Pylon.Tests
         }
 
         [Fact]
-        public void ListsAndIncrementsFollowTheType()
+        public void PlanesFlagsAndIncrementsFollowTheType()
         {
             Assert.True(PixelType.RGB8planar.IsPlanar());
             Assert.Equal(3u, PixelType.RGB8planar.PlaneCount());
