@@ -373,8 +373,8 @@ namespace Basler.Pylon.Internals
         /// <returns>True if monochrome, false otherwise.</returns>
         public static bool IsMono(this PixelType pixelType)
         {
-            // The PixelKind.Mono bit of the pixel type value marks a mono layout; Undefined is excluded
-            // first. Bayer types carry this bit as well, so IsMono is true for them.
+            // The PixelKind.Mono bit of the pixel type value marks a mono layout; Undefined is
+            // excluded first. Bayer types carry this bit as well, so IsMono is true for them.
             return (pixelType != PixelType.Undefined) && ((long)PixelKind.Mono == ((long)pixelType & (long)PixelKind.Mono));
         }
 
